@@ -1,0 +1,11 @@
+using System;
+
+namespace FirmwareUpdater.Device
+{
+    public class ProtocolException : Exception
+    {
+        public ProtocolException(string message)
+            : base(message)
+        { }
+    }
+}

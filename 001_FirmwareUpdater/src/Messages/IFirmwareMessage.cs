@@ -1,0 +1,8 @@
+namespace FirmwareUpdater.Messages
+{
+    public interface IFirmwareMessage
+    {
+        int DataLength { get; }
+        byte[] Serialize();
+    }
+}

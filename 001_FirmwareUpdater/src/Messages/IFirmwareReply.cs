@@ -1,0 +1,7 @@
+namespace FirmwareUpdater.Messages
+{
+    public interface IFirmwareReply : IFirmwareMessage
+    {
+        CommandKind AssociatedKind { get; }
+    }
+}

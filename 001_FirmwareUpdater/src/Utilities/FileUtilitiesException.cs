@@ -1,0 +1,18 @@
+namespace FirmwareUpdater.Utilities
+{
+    using System;
+
+    public class FileUtilitiesException : Exception
+    {
+        public string ErrorMessage 
+        { 
+            get
+            {
+                return this.Message;
+            }
+        }
+        public FileUtilitiesException(Exception e)
+            : base("FileUtilitiesException", e)
+        { }
+    }
+}

@@ -1,0 +1,10 @@
+namespace UpdaterUI.Driver
+{
+	enum RootKeys : uint
+	{
+		ClassesRoot = 0x80000000,
+		CurrentUser = 0x80000001,
+		LocalMachine = 0x80000002,
+		Users = 0x80000003
+	}
+}

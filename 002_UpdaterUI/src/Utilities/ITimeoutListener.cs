@@ -1,0 +1,7 @@
+namespace UpdaterUI.Utilities
+{
+    public interface ITimeoutListener
+    {
+        void OnTimeout(ITimeoutPublisher publisher);
+    }
+}

@@ -1,0 +1,71 @@
+using System;
+using System.Diagnostics;
+using System.Reflection;
+using System.IO;
+
+using UpdaterUI.Utilities;
+
+namespace FlashRun
+{
+    class Program
+    {
+        private const string NandFlashDir = @"\NandFlash";
+        private const string ProgramFilesDir = @"\Program Files";
+        private const string AutoRunFilenameAndPath = @"\NandFlash\AutoRun.exe";
+        private const string DestinationUpdaterDir = @"\Program Files\DeviceFirmwareUpdater";
+        private const string DestinationFirmwareDir = @"\NandFlash\FW";
+        private const string UpdaterFilenameAndPath = @"\Program Files\DeviceFirmwareUpdater\DeviceFirmwareUpdater.exe";
+
+        static void Main()
+        {
+            try
+            {
+                string applicationDir = (string) 
+                    Path.GetDirectoryName(
+                    System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);
+
+                string destinationDir = applicationDir + @"\DeviceFirmwareUpdater";
+                if (!Directory.Exists(destinationDir))
+                {
+                    throw new Exception(String.Format("Application path '{0}' does not exist!", destinationDir));
+                }
+
+                string imageFirmwareDir = destinationDir + @"\FW";
+                if (!Directory.Exists(imageFirmwareDir))
+                {
+                    throw new Exception(String.Format("Firmware path '{0}' does not exist!", imageFirmwareDir));
+                }
+
+                DirectoryUtilities.DeleteDirectory(DestinationFirmwareDir);
+                DirectoryUtilities.CopyDirectory(imageFirmwareDir, DestinationFirmwareDir);
+
+                DirectoryUtilities.DeleteDirectory(DestinationUpdaterDir);
+                DirectoryUtilities.CopyDirectory(destinationDir, DestinationUpdaterDir);
+
+                // since we just copied the firmware to the \NandFlash\FW
+                // there is no need to keep another copy on the \Program Files\DeviceFirmwareUpdater directory
+                DirectoryUtilities.DeleteDirectory(DestinationUpdaterDir + @"\FW");
+
+                ProcessStartInfo startInfo = new ProcessStartInfo(UpdaterFilenameAndPath, "");
+                Process p = Process.Start(startInfo);
+
+                p.WaitForExit();
+            }
+            catch (Exception)
+            {
+            }
+            finally
+            {
+                DirectoryUtilities.DeleteDirectory(DestinationUpdaterDir);
+                try
+                {
+                    ProcessStartInfo startInfo2 = new ProcessStartInfo(AutoRunFilenameAndPath, @"/noflashrun");
+                    Process.Start(startInfo2);
+                }
+                catch (Exception)
+                {
+                }
+            }
+        }
+    }
+}
