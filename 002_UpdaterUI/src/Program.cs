@@ -63,7 +63,7 @@ namespace UpdaterUI
             try
             {
                 // Determine participating software's location
-                string assemblyLoc = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+                string assemblyLoc = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
                 // Path.GetDirectoryName returns null when the path has no directory part, and the
                 // driver path below cannot be built without it.
                 if (assemblyLoc == null)

@@ -125,6 +125,37 @@ namespace Toolbox
         }
 
         /// <summary>
+        /// Returns a copy of img whose red, green and blue values are changed by the given deltas:
+        /// scaled by them when blending, else moved by ComputeNonBlendChange.
+        /// </summary>
+        public static Bitmap ModifyColors(Bitmap img, double redDelta, double greenDelta, double blueDelta, bool blend)
+        {
+            var result = new Bitmap(img.Width, img.Height);
+            for (int y = 0; y < img.Height; y++)
+            {
+                for (int x = 0; x < img.Width; x++)
+                {
+                    var c = img.GetPixel(x, y);
+                    int r, g, b;
+                    if (blend)
+                    {
+                        r = (int)(c.R * redDelta);
+                        g = (int)(c.G * greenDelta);
+                        b = (int)(c.B * blueDelta);
+                    }
+                    else
+                    {
+                        r = ComputeNonBlendChange(c.R, redDelta);
+                        g = ComputeNonBlendChange(c.G, greenDelta);
+                        b = ComputeNonBlendChange(c.B, blueDelta);
+                    }
+                    result.SetPixel(x, y, Color.FromArgb(c.A, Math.Min(255, Math.Max(0, r)), Math.Min(255, Math.Max(0, g)), Math.Min(255, Math.Max(0, b))));
+                }
+            }
+            return result;
+        }
+
+        /// <summary>
         /// Returns colourVal minus (255 - colourVal) times (1 - delta). For 200 and 0.5, maxChange
         /// is 55 and actualChange is 27.5, and 172.5 truncates to 172; a delta of 1 leaves the
         /// value unchanged.

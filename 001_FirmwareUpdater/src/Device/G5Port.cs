@@ -24,6 +24,11 @@ namespace FirmwareUpdater.Device
         /// </summary>
         public const string SERIAL_FIRMWARE_FILENAME = "FirmwareHistory.txt";
 
+        /// <summary>
+        /// Time in ms the port stays off before it is opened, so that the G5 restarts
+        /// </summary>
+        private const int PortOffWaitTimeMs = 3000;
+
         private bool _isNoError = true;
 
         #region constructors
@@ -88,7 +93,7 @@ namespace FirmwareUpdater.Device
                 Toolbox.ControlUtilities.HideWaitScreen();
                 Toolbox.InputForm inputForm = Toolbox.InputForm.Instance;
                 inputForm.SetTitle("Please enter Serial Number");
-                inputForm.SetMode(Toolbox.CustomKeyboard.Mode.Numeric);
+                inputForm.SetMode(Toolbox.CustomKeyboard.Mode.NUMBER);
                 inputForm.TextBoxText = String.Empty;
 
                 if(inputForm.ShowDialog() == System.Windows.Forms.DialogResult.OK)
@@ -137,7 +142,7 @@ namespace FirmwareUpdater.Device
                 {
                     SerialPort.ReadTimeout = 4000;
                     SerialPort.WriteTimeout = 4000;
-                    SerialPort.OpenPort();
+                    SerialPort.OpenPort(PortOffWaitTimeMs);
 
                     Thread.Sleep(30);
 
@@ -243,7 +248,7 @@ namespace FirmwareUpdater.Device
                     if (SerialPort != null)
                     {
                         //Release the port so that the base class is able to access it
-                        SerialPort.ClosePort();
+                        SerialPort.ClosePort(1);
                     }
                 }
             }

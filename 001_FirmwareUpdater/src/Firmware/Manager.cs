@@ -901,7 +901,7 @@ namespace FirmwareUpdater.Firmware
             List<PortType> ports = new List<PortType>();
             if (DeviceType.SDI == deviceType)
             {
-                List<string> sdiPorts = FirmwareUpdater.Hardware.SDIPortMgr.GetPortNames();
+                string[] sdiPorts = FirmwareUpdater.Hardware.SDIPortMgr.GetPortNames();
                 foreach (string port in sdiPorts)
                 {
                     if ("A" == port)

@@ -176,5 +176,69 @@ namespace FirmwareUpdater.Hardware
             return ScxDriver.Open();
         }
 
+        /// <summary>
+        /// Sends an SDI-12 command on the UART channel, after a break when sendBreak is set.
+        /// </summary>
+        public static unsafe bool SendSDICommand(byte i2cAddr, byte channel, string command, bool sendBreak)
+        {
+            if (ScxDriver == null || !ScxDriver.HandleIsOpen())
+            {
+                s_updaterLog.AddError("SendSDICommand: SDI driver is not open.");
+                return false;
+            }
+
+            byte[] commandBytes = System.Text.Encoding.ASCII.GetBytes(command);
+            SEND_SDI_DATA data;
+            data.enableBreak = sendBreak;
+            data.i2cAddr = i2cAddr;
+            data.chNum = channel;
+            data.dwSDICmd = (uint)commandBytes.Length;
+            int bytesReturned;
+
+            fixed (byte* pCommand = commandBytes)
+            {
+                data.pSDICmd = pCommand;
+                if (Win32M.DeviceIoControl(ScxDriver.Handle, IOCTL_SCX_SEND_SDI, &data, sizeof(SEND_SDI_DATA),
+                    (void*)0, 0, &bytesReturned, 0))
+                {
+                    return true;
+                }
+            }
+
+            s_updaterLog.AddError("SendSDICommand: could not send " + command + "; error " + Win32M.GetLastError());
+            return false;
+        }
+
+        /// <summary>
+        /// Sends count bytes of buffer from offset on the UART channel.
+        /// </summary>
+        public static unsafe bool SendBuffer(byte i2cAddr, byte channel, byte[] buffer, int offset, int count)
+        {
+            if (ScxDriver == null || !ScxDriver.HandleIsOpen())
+            {
+                s_updaterLog.AddError("SendBuffer: SDI driver is not open.");
+                return false;
+            }
+
+            SEND_DATA_CMD data;
+            data.i2cAddr = i2cAddr;
+            data.chNum = channel;
+            data.dwData = (uint)count;
+            int bytesReturned;
+
+            fixed (byte* pBuffer = buffer)
+            {
+                data.pData = pBuffer + offset;
+                if (Win32M.DeviceIoControl(ScxDriver.Handle, IOCTL_SCX_SEND_DATA, &data, sizeof(SEND_DATA_CMD),
+                    (void*)0, 0, &bytesReturned, 0))
+                {
+                    return true;
+                }
+            }
+
+            s_updaterLog.AddError("SendBuffer: could not send " + count + " bytes; error " + Win32M.GetLastError());
+            return false;
+        }
+
     }
 }

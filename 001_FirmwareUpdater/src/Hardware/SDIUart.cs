@@ -3,9 +3,6 @@ using System.IO.Ports;
 using System.Linq;
 using System.Threading;
 using FirmwareUpdater.Hardware;
-using Logger;
-using SDIDevice;
-using SDICommand;
 using FirmwareUpdater.Logging;
 
 namespace FirmwareUpdater.Hardware

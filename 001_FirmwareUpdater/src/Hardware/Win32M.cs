@@ -8,6 +8,8 @@ namespace FirmwareUpdater.Hardware
         public const int GENERIC_READ = unchecked((int)0x80000000);
         public const int GENERIC_WRITE = unchecked((int)0x40000000);
         public const int OPEN_EXISTING = 3;
+        public const int FILE_SHARE_READ = 1;
+        public const int FILE_SHARE_WRITE = 2;
         public const int NULL = 0;
         public const int INVALID_HANDLE_VALUE = -1;
 

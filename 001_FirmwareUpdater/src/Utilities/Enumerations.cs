@@ -4,7 +4,8 @@ namespace FirmwareUpdater.Utilities
     {
         Enabled,
         Disabled,
-        Unknown
+        Unknown,
+        NotUsed
     }
 
     public enum DeviceType
@@ -85,6 +86,7 @@ namespace FirmwareUpdater.Utilities
         SetUserMode,
         Reset,
         Reprogramming,
-        Terminate
+        Terminate,
+        NoBinaryHex
     }
 }

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
-using Toolbox.MemoryLib;
-using Toolbox.Common;
 
 using FirmwareUpdater.Logging;
 using UpdaterLog = FirmwareUpdater.Logging.UpdaterLog;
@@ -239,7 +237,7 @@ namespace FirmwareUpdater.Utilities
                                 }
                             }
 
-                            if (protocol == ProtocolType.Legacy)
+                            if (protocol == ProtocolType.Standard)
                             {
                                 if (currentAddress > 0)
                                 {
@@ -305,7 +303,7 @@ namespace FirmwareUpdater.Utilities
                             /*
                              * If Legacy protocol, fill the hanging data till word bounary/ block boundary
                              */
-                            if (protocol == ProtocolType.Legacy)
+                            if (protocol == ProtocolType.Standard)
                             {
                                 uint currFill = (uint)(arraySize % 4);
                                 if (currFill != 0)

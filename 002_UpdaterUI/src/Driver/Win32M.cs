@@ -6,7 +6,6 @@
  * CloseHandle. CTL_CODE packs a device type, function, method and access value into the 32-bit
  * code that DeviceIoControl takes.
  */
-using FirmwareUpdater.Net;
 using FirmwareUpdater.Utilities;
 
 namespace UpdaterUI.Driver

@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Windows.Forms;
 
-using StringTable.Updater;
 using UpdaterUI.Utilities;
 using Toolbox;
 

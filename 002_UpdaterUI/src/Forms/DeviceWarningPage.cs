@@ -6,7 +6,6 @@
  * cancel message and notes into the context and jumps to the wizard's last page.
  */
 using System.Windows.Forms;
-using Toolbox.NETCF.Win32;
 using Wizard;
 using FirmwareUpdater.Utilities;
 using FirmwareUpdater.Firmware;

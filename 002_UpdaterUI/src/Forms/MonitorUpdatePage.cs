@@ -45,14 +45,14 @@ namespace UpdaterUI.Forms
         static MonitorUpdatePage()
         {
             s_uploadResultMap = new Dictionary<UploadResult, string>();
-            s_uploadResultMap.Add(UploadResult.FINISH, @"Firmware update successful.");
-            s_uploadResultMap.Add(UploadResult.FILE_UPLOAD_FAILURE, @"Firmware update failed!");
-            s_uploadResultMap.Add(UploadResult.BACK_OUT, @"Firmware update cancelled!");
-            s_uploadResultMap.Add(UploadResult.TERMINATE, @"Firmware update terminated!");
-            s_uploadResultMap.Add(UploadResult.FILE_UPLOAD_NO_DEVICE, @"Device not detected. Firmware update cancelled!");
-            s_uploadResultMap.Add(UploadResult.FAILURE_OLD_BOOTSTRAP, @"Device bootstrap version is not supported. Firmware update cancelled!");
+            s_uploadResultMap.Add(UploadResult.Passed, @"Firmware update successful.");
+            s_uploadResultMap.Add(UploadResult.Failed, @"Firmware update failed!");
+            s_uploadResultMap.Add(UploadResult.Cancelled, @"Firmware update cancelled!");
+            s_uploadResultMap.Add(UploadResult.Terminated, @"Firmware update terminated!");
+            s_uploadResultMap.Add(UploadResult.Timeout, @"Device not detected. Firmware update cancelled!");
+            s_uploadResultMap.Add(UploadResult.UnsupportedBootstrap, @"Device bootstrap version is not supported. Firmware update cancelled!");
 
-            s_uploadResultMap.Add(UploadResult.NONE, @"");
+            s_uploadResultMap.Add(UploadResult.None, @"");
         }
        
         public MonitorUpdatePage(Context context)
@@ -89,7 +89,7 @@ namespace UpdaterUI.Forms
                 Manager.Instance.ProgControl.SentProgDataSize = 0;
                 ClearProgress();
                 
-                if (Manager.Instance.SelectedDeviceType == DeviceType.DeviceTypeSDI)
+                if (Manager.Instance.SelectedDeviceType == DeviceType.SDI)
                 {
                     Manager.Instance.ProgControl.TotalSegmentNbr = 0;
                     Manager.Instance.ProgControl.CurSegmentNbr = 0;
@@ -98,11 +98,11 @@ namespace UpdaterUI.Forms
                     Manager.Instance.ProgControl.TotalReadSize = 0;
                 }
 
-                Manager.Instance.UploadResult = UploadResult.NONE;
+                Manager.Instance.UploadResult = UploadResult.None;
                 Manager.Instance.ProgControl.IsReprogramming = false;
                 Manager.Instance.HasProgrammingStarted = false;
 
-                if (_context.Device != DeviceType.UbicomCheck)
+                if (_context.Device != DeviceType.Ubicom)
                 {
                     InitializeProgress();
                     Manager.Instance.LoadProgramControl();
@@ -115,15 +115,15 @@ namespace UpdaterUI.Forms
 
                     switch (_context.Device)
                     {
-                        case DeviceType.DeviceTypeRVT2:
+                        case DeviceType.AirTalk:
                             Manager.Instance.Checksum = ChecksumState.NotUsed;
                             _port = new RVT2Port(_context.PortName);
                             break;
-                        case DeviceType.DeviceTypeG5:
+                        case DeviceType.GOES:
                             Manager.Instance.Checksum = ChecksumState.NotUsed;
                             _port = new G5Port(_context.PortName);
                             break;
-                        case DeviceType.DeviceTypeSDI:
+                        case DeviceType.SDI:
                             Manager.Instance.Checksum = ChecksumState.NotUsed;
                             _port = new SDIPort(_context.PortName);
                             break;
@@ -158,7 +158,7 @@ namespace UpdaterUI.Forms
             catch (Exception ex)
             {
                 _updaterDiagLog.AddError(String.Format(@"Exception : {0} {1}", ex.GetType().FullName, ex));
-                Manager.Instance.UploadResult = UploadResult.FILE_UPLOAD_FAILURE;
+                Manager.Instance.UploadResult = UploadResult.Failed;
                 FileUploadComplete();
             }
             finally
@@ -187,13 +187,13 @@ namespace UpdaterUI.Forms
 
                 switch (Manager.Instance.UploadResult)
                 {
-                    case UploadResult.FINISH:
+                    case UploadResult.Passed:
                         _context.Message = String.Format(@"{0} has been successfully updated to {1}.",
                                                          _context.Model, Manager.Instance.ToFirmwareVersion);
                         _context.Notes = String.Empty;
                         break;
                         
-                    case UploadResult.FAILURE_OLD_BOOTSTRAP:
+                    case UploadResult.UnsupportedBootstrap:
                         _context.Message = String.Format(@"Unable to update the {0} to {1}.",
                                                          _context.Model, Manager.Instance.ToFirmwareVersion);
                         _context.Notes = String.Format(
@@ -201,15 +201,15 @@ namespace UpdaterUI.Forms
                                          _context.Model);
                         break;
                         
-                    case UploadResult.FILE_UPLOAD_FAILURE:
-                    case UploadResult.BACK_OUT:
-                    case UploadResult.TERMINATE:
-                    case UploadResult.FILE_UPLOAD_NO_DEVICE:
+                    case UploadResult.Failed:
+                    case UploadResult.Cancelled:
+                    case UploadResult.Terminated:
+                    case UploadResult.Timeout:
                         _context.Message = String.Format(@"Failed to update the {0} to {1}.",
                                                          _context.Model, Manager.Instance.ToFirmwareVersion);
                         if (Manager.Instance.HasProgrammingStarted)
                             _context.Notes = @"The device may not be useable by the datalogger until a successful firmware update is performed.";
-                        else if (Manager.Instance.UploadResultCode == UploadResultCode.BadFirmwareError)
+                        else if (Manager.Instance.UploadResultCode == UploadResultCode.IncompatibleType)
                             _context.Notes = @"Incompatible firmware for selected model " + _context.Model + ". Please try again.";
                         break;
                 }

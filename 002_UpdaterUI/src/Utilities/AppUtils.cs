@@ -46,7 +46,7 @@ namespace UpdaterUI.Utilities
 
         public static string GetAssemblyPath()
         {
-            return GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+            return GetDirectoryName(Assembly.GetExecutingAssembly().Location);
         }
 
         public static DateTime GetAssemblyBuildDate()

@@ -6,7 +6,6 @@
  * releasing it, so paused time is never counted. StopRunning ends the loop after its current pass.
  */
 using System;
-using Toolbox.NETCF.Win32;
 using System.Threading;
 
 namespace UpdaterUI.Utilities
@@ -100,6 +99,16 @@ namespace UpdaterUI.Utilities
         }
 
         #region ITimeoutPublisher Members
+
+        public void RegisterListener<T>(T listener) where T : ITimeoutListener
+        {
+            TimeoutEvent += listener.OnTimeout;
+        }
+
+        public void UnregisterListener<T>(T listener) where T : ITimeoutListener
+        {
+            TimeoutEvent -= listener.OnTimeout;
+        }
 
         public void NotifyTimeout()
         {

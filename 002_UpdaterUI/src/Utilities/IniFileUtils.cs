@@ -8,7 +8,7 @@ namespace UpdaterUI.Utilities
     {
         public static void SaveConfigIni(string section, string tag, string value)
         {
-            var sCodeBase = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+            var sCodeBase = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             if (sCodeBase != null)
             {
                 var sFilePath = Path.Combine(sCodeBase, "config.ini");
@@ -20,7 +20,7 @@ namespace UpdaterUI.Utilities
 
         public static void LoadConfigIni(string section, string tag, ref string value)
         {
-            var sCodeBase = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+            var sCodeBase = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             if (sCodeBase != null)
             {
                 var sFilePath = Path.Combine(sCodeBase, "config.ini");

@@ -22,7 +22,7 @@ namespace FlashRun
             {
                 string applicationDir = (string) 
                     Path.GetDirectoryName(
-                    System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);
+                    System.Reflection.Assembly.GetExecutingAssembly().Location);
 
                 string destinationDir = applicationDir + @"\DeviceFirmwareUpdater";
                 if (!Directory.Exists(destinationDir))

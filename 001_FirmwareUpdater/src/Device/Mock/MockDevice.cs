@@ -96,7 +96,7 @@ namespace FirmwareUpdater.Device.Mock
                                     flashId += "_Error";
                                 }
 
-                                if (Utilities.DeviceType.Main == Manager.Instance.SelectedDeviceType)
+                                if (Utilities.DeviceType.GOES == Manager.Instance.SelectedDeviceType)
                                     command = new StartUploadCommand(
                                         new StartUploadRecord(5, 6, 0x405, 1, Encoding.ASCII.GetBytes(flashId))
                                     );
@@ -133,13 +133,13 @@ namespace FirmwareUpdater.Device.Mock
                                 command = new ProgramDataMoreCommand(programDataRecord);
 
                                 // Forces a retry.
-                                SendReceive(command, (_device._mockCommand.SendAsError ? CommandKind.ProgramDataMoreRetry :
-                                    CommandKind.ProgramDataMoreOk), out reply);
+                                SendReceive(command, (_device._mockCommand.SendAsError ? CommandKind.ProgramDataRetry :
+                                    CommandKind.MoreProgramData), out reply);
 
                                 command = new ProgramDataRetryCommand();
 
-                                SendReceive(command, (_device._mockCommand.SendAsError ? CommandKind.ProgramDataMoreRetry :
-                                    CommandKind.ProgramDataMoreOk), out reply);
+                                SendReceive(command, (_device._mockCommand.SendAsError ? CommandKind.ProgramDataRetry :
+                                    CommandKind.MoreProgramData), out reply);
                             } break;
 
                         case CommandKind.ProgramDataChecksumError:
@@ -193,7 +193,7 @@ namespace FirmwareUpdater.Device.Mock
                                 byte boardId = (byte)Manager.Instance.SelectedDeviceType;
                                 if (_device._mockCommand.SendAsError)
                                 {
-                                    boardId = (byte)DeviceType.Unknown;
+                                    boardId = (byte)DeviceType.Undefined;
                                 }
                                 command = new BootPasswordCommand(new BootPasswordRecord(boardId));
 

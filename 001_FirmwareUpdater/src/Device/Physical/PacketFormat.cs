@@ -234,7 +234,7 @@ namespace FirmwareUpdater.Device.Physical
             CheckPacket(packet);
 
             byteChecksum = 
-                (Manager.Instance.Checksum == ChecksumKind.None) ? 
+                (Manager.Instance.Checksum == ChecksumState.NotUsed) ? 
                     BitConverter.GetBytes(packet.Checksum) : null;
 
             return packet.Payload;

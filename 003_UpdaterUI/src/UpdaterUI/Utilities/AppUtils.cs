@@ -74,7 +74,7 @@ namespace UpdaterUI.Utilities
         // Get the directory of the executing assembly
         public static string GetAssemblyPath()
         {
-            return GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+            return GetDirectoryName(Assembly.GetExecutingAssembly().Location);
         }
 
         public static DateTime GetAssemblyBuildDate()

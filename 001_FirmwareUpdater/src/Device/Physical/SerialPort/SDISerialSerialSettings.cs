@@ -1,7 +1,5 @@
 using FirmwareUpdater.Hardware;
 using FirmwareUpdater.Logging;
-using Logger;
-using CustomException;
 using System.IO.Ports;
 using Microsoft.Win32;
 using Microsoft.Win32.SafeHandles;
