@@ -224,7 +224,8 @@ namespace FirmwareUpdater.Firmware
                     if (string.IsNullOrEmpty(_hexFilenameAndPath))
                         return;
                 
-                    _hexFilenameAndPath = _hexFilenameAndPath.ToUpper();
+                    // the name is parsed in upper case; the path keeps its case for case-sensitive file systems
+                    string upperFilenameAndPath = _hexFilenameAndPath.ToUpper();
 
                     //set the current code (Boot/App) state as undefined                
                     this.Code = FirmwareType.Undefined;
@@ -233,7 +234,7 @@ namespace FirmwareUpdater.Firmware
                     //parse the device info through _hexFilename property
                     try
                     {
-                        string filename = Path.GetFileName(_hexFilenameAndPath);
+                        string filename = Path.GetFileName(upperFilenameAndPath);
                         if (string.IsNullOrEmpty(filename))
                             return;
 
@@ -241,7 +242,7 @@ namespace FirmwareUpdater.Firmware
                         string binaryFilename = Path.ChangeExtension(filename, Manager.BinaryFileExtension);
                         BinaryFilenameAndPath = Path.GetTempPath() + binaryFilename;
 
-                        string fileNameWitoutExt = Path.GetFileNameWithoutExtension(_hexFilenameAndPath);
+                        string fileNameWitoutExt = Path.GetFileNameWithoutExtension(upperFilenameAndPath);
                         if (string.IsNullOrEmpty(fileNameWitoutExt))
                            return;
 
