@@ -18,8 +18,14 @@ namespace FirmwareUpdater.Tests
     /// </summary>
     public static class Support
     {
+        /// <summary>
+        /// The serial link of SDI port A (UART 0x48, channel 0) in the coredll stand-in.
+        /// </summary>
+        public const string SdiLinkA = "/tmp/fwtest-sdi-a";
+
         static Support()
         {
+            Environment.SetEnvironmentVariable("COREDLL_UART_0x48_0", SdiLinkA);
             foreach (string dir in new[] { "/NandFlash/FW", "/Hard Disk", "/Windows" })
                 Directory.CreateDirectory(dir);
             // Port's static constructor creates the DeviceRuntime singleton; run it first.

@@ -59,5 +59,88 @@ namespace FirmwareUpdater.Tests
                 AssertImage(binary, File.ReadAllBytes(Path.Combine(dir, "image.bin")), 1024);
             }
         }
+
+        [Fact]
+        public void RVT2UploadDeliversTheConvertedImageInTheDevicesFrameSize()
+        {
+            string dir = Support.TempDir();
+            using (var link = new PtyLink("/dev/ttyUSB92"))
+            {
+                byte[] binary = Support.LoadFirmware(Support.WriteHex(Path.Combine(dir, "RVT2_APP_V2.00.HEX"),
+                    Tuple.Create(0x00404000u, Support.Pattern(1300, 2))));
+                var device = Support.StandIn(link, "bootloader", Path.Combine(dir, "image.bin"), "--id", "RVT2", "--frame", "517");
+
+                Assert.Equal(UploadResult.Passed, Upload(() => new RVT2Port(link.HostEnd)));
+                Assert.True(device.Wait(10000));
+                AssertImage(binary, File.ReadAllBytes(Path.Combine(dir, "image.bin")), 512);
+            }
+        }
+
+        [Fact]
+        public void SdiUploadDeliversEachSegmentAtItsAddress()
+        {
+            string dir = Support.TempDir();
+            byte[] first = Support.Pattern(150, 3), second = Support.Pattern(70, 4);
+            using (var link = new PtyLink(Support.SdiLinkA))
+            {
+                Support.LoadFirmware(Support.WriteHex(Path.Combine(dir, "SDIAM_APP_V1.05.HEX"),
+                    Tuple.Create(0x0000u, first), Tuple.Create(0x0200u, second)));
+                var device = Support.StandIn(link, "bootloader", Path.Combine(dir, "image.bin"), "--sdi", "--id", "SDIAM", "--frame", "69");
+
+                Assert.Equal(UploadResult.Passed, Upload(() => new SDIPort("A")));
+                Assert.True(device.Wait(10000));
+                byte[] image = File.ReadAllBytes(Path.Combine(dir, "image.bin"));
+                Assert.Equal(first, image.Take(150).ToArray());
+                Assert.Equal(second, image.Skip(0x200).ToArray());
+            }
+        }
+
+        [Fact]
+        public void DeviceIdMismatchFailsAsIncompatible()
+        {
+            string dir = Support.TempDir();
+            using (var link = new PtyLink("/dev/ttyUSB93"))
+            {
+                Support.LoadFirmware(Support.WriteHex(Path.Combine(dir, "G5_APP_V1.00.HEX"),
+                    Tuple.Create(0x01004000u, Support.Pattern(100, 5))));
+                Support.StandIn(link, "bootloader", Path.Combine(dir, "image.bin"), "--id", "G5", "--fault", "wrong-id");
+
+                Assert.Equal(UploadResult.Failed, Upload(() => new G5Port(link.HostEnd)));
+                Assert.Equal(UploadResultCode.IncompatibleType, Manager.Instance.UploadResultCode);
+                Assert.False(File.Exists(Path.Combine(dir, "image.bin")));
+            }
+        }
+
+        [Fact]
+        public void UbicomUploadSendsTheFileAsItIs()
+        {
+            string dir = Support.TempDir();
+            string file = Path.Combine(dir, "UBICOM_APP_V1.0.BIN");
+            File.WriteAllBytes(file, Support.Pattern(2600, 6));
+            string received = Support.TempDir();
+            using (var link = new PtyLink("/dev/ttyUSB94"))
+            {
+                var device = Support.StandIn(link, "ubicom", received);
+                Assert.Equal(UploadResult.Passed, YModemTests.Send(file, link.HostEnd));
+                Assert.True(device.Wait(10000));
+                Assert.Equal(File.ReadAllBytes(file), File.ReadAllBytes(Path.Combine(received, "UBICOM_APP_V1.0.BIN")));
+            }
+        }
+
+        [Fact]
+        public void G5DeviceInformationComesFromTheConsole()
+        {
+            using (var link = new PtyLink("/dev/ttyUSB95"))
+            {
+                Support.StandIn(link, "console");
+                var port = new G5Port(link.HostEnd, false);
+                string serialNumber, firmwareVersion;
+
+                Assert.True(port.GetDeviceInformation(out serialNumber, out firmwareVersion));
+                port.Stop();
+                Assert.Equal("10042", serialNumber);
+                Assert.Equal("2.01", firmwareVersion);
+            }
+        }
     }
 }

@@ -17,6 +17,7 @@
 #include <X11/Xlib.h>
 #include <X11/extensions/XTest.h>
 #include <X11/keysym.h>
+#include <errno.h>
 #include <fcntl.h>
 #include <pthread.h>
 #include <stdint.h>
@@ -117,6 +118,13 @@ static int Link(Uart *uart, int ch)
     return c->link;
 }
 
+/* Closes a line that has gone away; the next use opens the file the setting names again. */
+static void Unlink(Channel *c)
+{
+    close(c->link);
+    c->link = -2;
+}
+
 static void Receive(Channel *c, uint8_t b)
 {
     if (c->rxCount < BUFFER_SIZE) {
@@ -133,6 +141,8 @@ static void Pump(Uart *uart, int ch)
     uint8_t buffer[256];
     while (fd >= 0 && c->rxCount < FIFO_SIZE) {
         ssize_t n = read(fd, buffer, (size_t)(FIFO_SIZE - c->rxCount));
+        if (n < 0 && errno != EAGAIN)
+            Unlink(c);
         if (n <= 0)
             break;
         for (ssize_t i = 0; i < n; i++)
@@ -150,10 +160,14 @@ static void Transmit(Uart *uart, int ch, const uint8_t *data, size_t count, int 
         size_t sent = 0;
         while (sent < count) {
             ssize_t n = write(fd, data + sent, count - sent);
-            if (n > 0)
+            if (n > 0) {
                 sent += (size_t)n;
-            else
+            } else if (errno == EAGAIN) {
                 usleep(1000);
+            } else {
+                Unlink(&uart->ch[ch]);
+                break;
+            }
         }
     }
     for (size_t i = 0; i < count; i++)
