@@ -13,7 +13,9 @@ namespace FirmwareUpdater.Utilities
 
         public static void FileWrite(FileStream fileHandle, byte b, int count)
         {
-            byte[] buffer = { b };
+            byte[] buffer = new byte[count];
+            for (int i = 0; i < count; i++)
+                buffer[i] = b;
             FileWrite(fileHandle, buffer, buffer.Length);
         }
 

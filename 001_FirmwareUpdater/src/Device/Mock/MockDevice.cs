@@ -208,6 +208,13 @@ namespace FirmwareUpdater.Device.Mock
                             } break;
                     }
 
+                    // The program data kinds have sent their commands; every other command is sent here.
+                    if (_device._mockCommand.Kind != CommandKind.MoreProgramData && _device._mockCommand.Kind != CommandKind.ProgramDataRetry)
+                    {
+                        IFirmwareReply reply;
+                        SendReceive(command, _device._mockCommand.Kind, out reply);
+                    }
+
                     {
                         if (_device._onRefreshProgress != null)
                             _device._onRefreshProgress(Firmware.Manager.Instance.ProgControl);
