@@ -60,7 +60,7 @@ typedef struct {
     uint8_t dll, dlh, efr, xonxoff[4];
     uint8_t rx[BUFFER_SIZE];
     int rxHead, rxCount;
-    int link;              /* file descriptor of the SDI-12 line, -1 when none, -2 before the first look */
+    int link;              /* file descriptor of the SDI-12 line, negative while none is open */
 } Channel;
 
 typedef struct {
@@ -71,8 +71,8 @@ typedef struct {
 
 static pthread_mutex_t s_lock = PTHREAD_MUTEX_INITIALIZER;
 static int s_lastError;
-static Uart s_uarts[2] = { { .address = 0x48, .ch = { { .link = -2 }, { .link = -2 } } },
-                           { .address = 0x49, .ch = { { .link = -2 }, { .link = -2 } } } };
+static Uart s_uarts[2] = { { .address = 0x48, .ch = { { .link = -1 }, { .link = -1 } } },
+                           { .address = 0x49, .ch = { { .link = -1 }, { .link = -1 } } } };
 static uint16_t s_comStatus[3]; /* COM1-COM3: bit 0 power on, bit 1 driver on */
 static uintptr_t s_nextDevice = 0x1000;
 
@@ -103,7 +103,7 @@ static Uart *FindUart(int address)
 static int Link(Uart *uart, int ch)
 {
     Channel *c = &uart->ch[ch];
-    if (c->link == -2) {
+    if (c->link < 0) { /* not open yet, or the file was not there: look again */
         char name[64];
         snprintf(name, sizeof name, "COREDLL_UART_0x%02X_%d", uart->address, ch);
         const char *path = getenv(name);
@@ -122,7 +122,7 @@ static int Link(Uart *uart, int ch)
 static void Unlink(Channel *c)
 {
     close(c->link);
-    c->link = -2;
+    c->link = -1;
 }
 
 static void Receive(Channel *c, uint8_t b)
