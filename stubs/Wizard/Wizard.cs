@@ -83,16 +83,24 @@ namespace Wizard
                 }
                 int previous = _activeIndex;
                 _activeIndex = index;
-                if (!page.RaiseSetActive())
-                {
-                    _activeIndex = previous;
-                    continue;
-                }
-                foreach (WizardPage other in _pages)
-                {
-                    other.Visible = other == page;
-                }
-                return;
+                Show(page);
+                bool activated = page.RaiseSetActive();
+                if (activated || _activeIndex != index)
+                    return; // shown, or the page moved on while it was being activated
+                _activeIndex = previous;
+                if (previous >= 0)
+                    Show(_pages[previous]);
+            }
+        }
+
+        /// <summary>
+        /// Shows one page and hides the others; a page is shown before its SetActive is raised.
+        /// </summary>
+        private void Show(WizardPage page)
+        {
+            foreach (WizardPage other in _pages)
+            {
+                other.Visible = other == page;
             }
         }
 

@@ -73,8 +73,10 @@ namespace UpdaterUI.Forms
             Manager manager = Manager.Instance;
             manager.CloseBinaryFileStream();
             manager.HexFilenameAndPath = _context.HexFilename;
+            if (!File.Exists(_context.HexFilename))
+                return FileNotFound;
             if (_context.Device == DeviceType.Ubicom)
-                return File.Exists(_context.HexFilename) ? null : FileNotFound;
+                return null;
 
             if (!manager.IsHexFilenameAndPathValid)
                 return BadFilename;
@@ -87,10 +89,10 @@ namespace UpdaterUI.Forms
                 manager.CloseBinaryFileStream();
                 return InvalidBinary;
             }
-            catch (ManagerException ex)
+            catch (ManagerException)
             {
                 manager.CloseBinaryFileStream();
-                return ex.InnerException is FileNotFoundException ? FileNotFound : ConversionFailed;
+                return ConversionFailed;
             }
         }
 
