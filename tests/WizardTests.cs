@@ -23,6 +23,7 @@ namespace FirmwareUpdater.Tests
         {
             Support.Init();
             _dir = Support.TempDir();
+            FirmwareUpdater.Firmware.Manager.Instance.UploadResultCode = UploadResultCode.None;
         }
 
         private string Hex(string name, uint address)

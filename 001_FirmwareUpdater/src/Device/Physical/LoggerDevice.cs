@@ -190,6 +190,9 @@ namespace FirmwareUpdater.Device.Physical
                     {
                         // Stop has been called. Catch this exception to prevent it being wrapped
                         // in an AppDomainUnloadedException during an application shutdown.
+                        // A Stop that comes after the upload has reached its result leaves it alone.
+                        if (Manager.Instance.UploadResult != UploadResult.None)
+                            break;
                         Manager.Instance.CurState = UploadState.Idle;
                         Manager.Instance.UploadResult = UploadResult.Cancelled;
 
