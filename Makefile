@@ -19,5 +19,10 @@ test: build
 	$(RUN) xvfb-run -a dotnet test tests/Tests.csproj --no-build
 
 run-updater: build
-	mkdir -p /Windows /NandFlash/FW "/Hard Disk"
-	cd 002_UpdaterUI/bin/Debug/net48 && $(RUN) $${DISPLAY:+env} $${DISPLAY:-xvfb-run -a} mono DeviceFirmwareUpdater.exe
+	scripts/run-updater.sh
+
+run-g5 run-rvt2 run-sdi run-ubicom: run-%: build
+	scripts/run-updater.sh $*
+
+run-flashrun: build
+	scripts/run-flashrun.sh

@@ -46,7 +46,8 @@ namespace FlashRun
                 // there is no need to keep another copy on the \Program Files\DeviceFirmwareUpdater directory
                 DirectoryUtilities.DeleteDirectory(DestinationUpdaterDir + @"\FW");
 
-                ProcessStartInfo startInfo = new ProcessStartInfo(UpdaterFilenameAndPath, "");
+                // the separators of this platform, so that the started program knows its own folder
+                ProcessStartInfo startInfo = new ProcessStartInfo(UpdaterFilenameAndPath.Replace('\\', Path.DirectorySeparatorChar), "");
                 Process p = Process.Start(startInfo);
 
                 p.WaitForExit();
@@ -59,7 +60,7 @@ namespace FlashRun
                 DirectoryUtilities.DeleteDirectory(DestinationUpdaterDir);
                 try
                 {
-                    ProcessStartInfo startInfo2 = new ProcessStartInfo(AutoRunFilenameAndPath, @"/noflashrun");
+                    ProcessStartInfo startInfo2 = new ProcessStartInfo(AutoRunFilenameAndPath.Replace('\\', Path.DirectorySeparatorChar), @"/noflashrun");
                     Process.Start(startInfo2);
                 }
                 catch (Exception)

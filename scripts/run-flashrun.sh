@@ -1,0 +1,34 @@
+#!/usr/bin/env bash
+# Starts FlashRun here as the datalogger runs it from its media: a media folder holding FlashRun.exe
+# beside a DeviceFirmwareUpdater folder (the built updater, with FW holding the firmware of
+# stubs/firmware), the AutoRun stand-in at \NandFlash\AutoRun.exe, and FlashRun.exe run under Mono
+# with MONO_IOMAP=all. FlashRun installs the updater and firmware, runs the updater (with no device
+# attached its update ends in "Device not detected"), cleans up and restarts AutoRun, whose record
+# is shown at the end. On $DISPLAY you click through the wizard; with no display it runs on Xvfb and
+# scripts/drive-wizard.sh presses the buttons.
+set -euo pipefail
+cd "$(dirname "$0")/.."
+root=$PWD
+export MONO_IOMAP=all LD_LIBRARY_PATH=$root/stubs/coredll LD_PRELOAD=$root/stubs/ttylines/libttylines.so
+mkdir -p /Windows /NandFlash "/Hard Disk/F6 Data Logger/FW"
+media=$(mktemp -d /tmp/fwmedia.XXXXXX)
+cp 003_UpdaterUI/bin/Debug/net48/FlashRun.exe "$media/"
+cp -r 002_UpdaterUI/bin/Debug/net48 "$media/DeviceFirmwareUpdater"
+cp 002_UpdaterUI/config.ini "$media/DeviceFirmwareUpdater/"
+mkdir -p "$media/DeviceFirmwareUpdater/FW"
+cp stubs/firmware/* "$media/DeviceFirmwareUpdater/FW/"
+cp stubs/AutoRun/bin/Debug/net48/AutoRun.exe /NandFlash/AutoRun.exe
+rm -f /tmp/AutoRun.log
+
+cd "$media"
+
+if [ -n "${DISPLAY:-}" ]; then
+  mono FlashRun.exe
+else
+  xvfb-run -a -s "-screen 0 800x600x24" "$root/scripts/drive-wizard.sh" "$media/last-page.png" mono FlashRun.exe
+  echo "last page of the updater: $media/last-page.png"
+fi
+for i in $(seq 20); do [ -s /tmp/AutoRun.log ] && break; sleep 0.5; done
+echo "firmware installed: $(ls /NandFlash/FW | tr '\n' ' ')"
+echo "updater folder removed: $([ -d "/Program Files/DeviceFirmwareUpdater" ] && echo no || echo yes)"
+echo "AutoRun stand-in: $(cat /tmp/AutoRun.log)"
