@@ -116,5 +116,24 @@ namespace FirmwareUpdater.Tests
 
             Assert.False(port.GetDeviceInformation(out serialNumber, out firmwareVersion));
         }
+
+        [Fact]
+        public void I2CTransferNoDeviceAnswersRetriesThenRaisesCriticalError()
+        {
+            int raised = 0;
+            EventHandler<EventArgs> handler = (s, e) => raised++;
+            I2C.CriticalI2CError += handler;
+            try
+            {
+                Assert.Throws<Exception>(() => I2C.Write(0x50, 0, 1, new byte[1], 1));
+                Assert.Throws<Exception>(() => I2C.Read(0x50, 0, 1, new byte[1], 1));
+                Assert.Equal(2, raised);
+                Assert.Equal(F6_SC.LoggerType.F6, F6_SC.PcbType());
+            }
+            finally
+            {
+                I2C.CriticalI2CError -= handler;
+            }
+        }
     }
 }

@@ -198,22 +198,31 @@ namespace FirmwareUpdater.Hardware
 			byte[] buffer,
 			int bufLen)
 		{
+			Transfer("read", "from", () => ReadImpl(
+						deviceAddress,
+						subAddress,
+						subAddSize,
+						buffer,
+						bufLen));
+		}
+
+		/// <summary>
+		/// Runs a read or write (0 on success), retrying with the port reopened; after the last
+		/// failure raises CriticalI2CError and throws.
+		/// </summary>
+		private static void Transfer(string verb, string preposition, Func<int> transfer)
+		{
 			lock (I2CLock)
 			{
 				int retValue;
 				if (PortIsOpen() == false)
 				{
-					throw new Exception("I2C: Could not read, port is closed");
+					throw new Exception("I2C: Could not " + verb + ", port is closed");
 				}
 
 				for (var retries = 0; retries < 10; ++retries)
 				{
-					retValue = ReadImpl(
-						deviceAddress,
-						subAddress,
-						subAddSize,
-						buffer,
-						bufLen);
+					retValue = transfer();
 
 					if (retValue == 0)
 					{
@@ -223,7 +232,7 @@ namespace FirmwareUpdater.Hardware
 					Thread.Sleep(100);
 					bool closeSucceeded = Close();
 					bool openSucceeded = Open(ClockRate);
-					s_updaterLog.AddError("I2C: Could not read from port; reason: " +
+					s_updaterLog.AddError("I2C: Could not " + verb + " " + preposition + " port; reason: " +
 										 retValue +
 										  "; closed? " + closeSucceeded +
 										  "; reopened? " + openSucceeded);
@@ -234,7 +243,7 @@ namespace FirmwareUpdater.Hardware
 			{
 				CriticalI2CError(null, EventArgs.Empty);
 			}
-			throw new Exception("I2C: Fatal Error, could not read from I2C");
+			throw new Exception("I2C: Fatal Error, could not " + verb + " " + preposition + " I2C");
 		}
 
 

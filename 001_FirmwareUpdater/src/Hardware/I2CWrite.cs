@@ -1,5 +1,4 @@
 using System;
-using System.Threading;
 
 namespace FirmwareUpdater.Hardware
 {
@@ -20,43 +19,12 @@ namespace FirmwareUpdater.Hardware
 			byte[] buffer,
 			int bufLen)
 		{
-			lock (I2CLock)
-			{
-				int retValue;
-				if (PortIsOpen() == false)
-				{
-					throw new Exception("I2C: Could not write, port is closed");
-				}
-
-				for (var retries = 0; retries < 10; ++retries)
-				{
-					retValue = WriteImpl(
+			Transfer("write", "to", () => WriteImpl(
 						deviceAddress,
 						subAddress,
 						subAddSize,
 						buffer,
-						bufLen);
-
-					if (retValue == 0)
-					{
-						return;
-					}
-
-					Thread.Sleep(100);
-					bool closeSucceeded = Close();
-					bool openSucceeded = Open(ClockRate);
-					s_updaterLog.AddError("I2C: Could not write to port; reason: " +
-										 retValue +
-										  "; closed? " + closeSucceeded +
-										  "; reopened? " + openSucceeded);
-				}
-			}
-
-			if (CriticalI2CError != null)
-			{
-				CriticalI2CError(null, EventArgs.Empty);
-			}
-			throw new Exception("I2C: Fatal Error, could not write to I2C");
+						bufLen));
 		}
 
 		/// <summary>
