@@ -95,18 +95,22 @@ namespace FirmwareUpdater.Tests
             }
         }
 
-        [Fact]
-        public void DeviceIdMismatchFailsAsIncompatible()
+        [Theory]
+        [InlineData("wrong-id", UploadResult.Failed, UploadResultCode.IncompatibleType)]
+        [InlineData("old-boot", UploadResult.UnsupportedBootstrap, UploadResultCode.IncompatibleBootstrapVersion)]
+        [InlineData("error", UploadResult.Failed, UploadResultCode.None)]
+        [InlineData("terminate", UploadResult.Terminated, UploadResultCode.None)]
+        public void FaultyDeviceEndsTheUploadWithoutAnImage(string fault, UploadResult result, UploadResultCode code)
         {
             string dir = Support.TempDir();
             using (var link = new PtyLink("/dev/ttyUSB93"))
             {
                 Support.LoadFirmware(Support.WriteHex(Path.Combine(dir, "G5_APP_V1.00.HEX"),
                     Tuple.Create(0x01004000u, Support.Pattern(100, 5))));
-                Support.StandIn(link, "bootloader", Path.Combine(dir, "image.bin"), "--id", "G5", "--fault", "wrong-id");
+                Support.StandIn(link, "bootloader", Path.Combine(dir, "image.bin"), "--id", "G5", "--fault", fault);
 
-                Assert.Equal(UploadResult.Failed, Upload(() => new G5Port(link.HostEnd)));
-                Assert.Equal(UploadResultCode.IncompatibleType, Manager.Instance.UploadResultCode);
+                Assert.Equal(result, Upload(() => new G5Port(link.HostEnd)));
+                Assert.Equal(code, Manager.Instance.UploadResultCode);
                 Assert.False(File.Exists(Path.Combine(dir, "image.bin")));
             }
         }

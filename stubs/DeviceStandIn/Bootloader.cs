@@ -19,7 +19,6 @@ namespace DeviceStandIn
         private const byte MoreProgramData = 0x3A;
         private const byte LastProgramData = 0x3D;
         private const byte ProgramDataOk = 0x3B;
-        private const byte ProgramDataRetry = 0x32;
         private const byte ProgramDataError = 0x3C;
         private const byte Terminate = 0x80;
 
@@ -78,17 +77,10 @@ namespace DeviceStandIn
 
             var image = new MemoryStream();
             int blocks = 0;
-            bool retried = false;
             while (true)
             {
                 Send(MoreProgramData, new byte[0]);
                 reply = Receive();
-                if (_fault == "retry" && !retried && blocks == 1)
-                {
-                    retried = true;
-                    Send(ProgramDataRetry, new byte[0]);
-                    reply = Receive();
-                }
                 int length = reply[1] + (reply[2] << 8);
                 if (_sdi)
                 {
@@ -107,7 +99,7 @@ namespace DeviceStandIn
             }
             Send(ProgramDataOk, new byte[0]);
             File.WriteAllBytes(_output, image.ToArray());
-            return report + "; received " + blocks + " blocks, " + image.Length + " bytes" + (retried ? " (one retried)" : "") + " into " + _output;
+            return report + "; received " + blocks + " blocks, " + image.Length + " bytes into " + _output;
         }
 
         private void Send(byte command, byte[] payload)

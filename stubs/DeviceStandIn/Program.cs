@@ -3,7 +3,7 @@
  * one end of a socat pty pair whose other end the updater opens (a /dev/ttyUSB* link for a
  * telemetry port, the coredll stand-in's link for an SDI channel). It is not the device's firmware;
  * it answers the way the updater's code expects. Modes:
- *   bootloader LINK OUT [--sdi] [--id ID] [--boot MAJOR.MINOR] [--frame N] [--fault wrong-id|old-boot|retry|error|terminate]
+ *   bootloader LINK OUT [--sdi] [--id ID] [--boot MAJOR.MINOR] [--frame N] [--fault wrong-id|old-boot|error|terminate]
  *       a G5, RVT2 or (--sdi) SDI-12 bootloader: waits for the wake-up byte, asks for the firmware
  *       and writes the image it received to OUT (for SDI, each segment at its address)
  *   console LINK      the G5 console: boot code version line, '>' prompt, reply to VER

@@ -90,7 +90,7 @@ namespace FirmwareUpdater.Device
                         Thread.Sleep(5);
                         continue;
                     }
-                    char ch = (char)_setting.Uart.ReadRxFIFO(_setting.UartCh);
+                    char ch = (char)SerialPort.ReadByte();
                     if (echo > 0)
                         echo--;
                     else
