@@ -1,9 +1,18 @@
 #!/usr/bin/env bash
-# Runs a command that opens DeviceFirmwareUpdater's wizard on a display nobody watches (Xvfb) and
-# presses its buttons with xdotool: Next through welcome, firmware and SDI warning pages, then
-# Finish once the update has reached the last page, whose screenshot is kept in $1.
+# Runs a command that opens DeviceFirmwareUpdater's wizard. On $DISPLAY it just runs it, for you to
+# click through. With no display it runs it on Xvfb and presses the buttons with xdotool: Next
+# through welcome, firmware and SDI warning pages, then Finish once the update has reached the last
+# page, whose screenshot is kept in SCREENSHOT.
 # usage: drive-wizard.sh SCREENSHOT COMMAND...
 shot=$1; shift
+if [ -z "${DISPLAY:-}" ]; then
+  DRIVE_WIZARD=1 xvfb-run -a -s "-screen 0 800x600x24" "$0" "$shot" "$@"
+  status=$?
+  echo "last page: $shot"
+  exit $status
+fi
+[ -n "${DRIVE_WIZARD:-}" ] || exec "$@"
+
 "$@" & app=$!
 press() {
   w=$(xdotool search --name DeviceFirmwareUpdater 2>/dev/null | head -1)

@@ -4,8 +4,8 @@
 # stubs/firmware), the AutoRun stand-in at \NandFlash\AutoRun.exe, and FlashRun.exe run under Mono
 # with MONO_IOMAP=all. FlashRun installs the updater and firmware, runs the updater (with no device
 # attached its update ends in "Device not detected"), cleans up and restarts AutoRun, whose record
-# is shown at the end. On $DISPLAY you click through the wizard; with no display it runs on Xvfb and
-# scripts/drive-wizard.sh presses the buttons.
+# is shown at the end. scripts/drive-wizard.sh runs it on $DISPLAY, or on Xvfb pressing the
+# wizard's buttons.
 set -euo pipefail
 cd "$(dirname "$0")/.."
 root=$PWD
@@ -22,12 +22,7 @@ rm -f /tmp/AutoRun.log
 
 cd "$media"
 
-if [ -n "${DISPLAY:-}" ]; then
-  mono FlashRun.exe
-else
-  xvfb-run -a -s "-screen 0 800x600x24" "$root/scripts/drive-wizard.sh" "$media/last-page.png" mono FlashRun.exe
-  echo "last page of the updater: $media/last-page.png"
-fi
+"$root/scripts/drive-wizard.sh" "$media/last-page.png" mono FlashRun.exe
 for i in $(seq 20); do [ -s /tmp/AutoRun.log ] && break; sleep 0.5; done
 echo "firmware installed: $(ls /NandFlash/FW | tr '\n' ' ')"
 echo "updater folder removed: $([ -d "/Program Files/DeviceFirmwareUpdater" ] && echo no || echo yes)"

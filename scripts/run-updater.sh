@@ -4,8 +4,7 @@
 # argument it uses the config.ini beside the exe. With g5, rvt2, sdi or ubicom it makes a socat
 # serial link, starts the device stand-in on it, writes config.ini for that device and, at the end,
 # shows what the device stand-in received.
-# On $DISPLAY you click through the wizard; with no display it runs on Xvfb and xdotool presses
-# Next through the pages and Finish on the last one (a screenshot of it is kept).
+# scripts/drive-wizard.sh runs it on $DISPLAY, or on Xvfb pressing the wizard's buttons.
 set -euo pipefail
 cd "$(dirname "$0")/.."
 root=$PWD
@@ -41,12 +40,7 @@ if [ -n "$device" ]; then
 fi
 
 cd "$bin"
-if [ -n "${DISPLAY:-}" ]; then
-  mono DeviceFirmwareUpdater.exe
-else
-  xvfb-run -a -s "-screen 0 800x600x24" "$root/scripts/drive-wizard.sh" "$work/last-page.png" mono DeviceFirmwareUpdater.exe
-  echo "last page: $work/last-page.png"
-fi
+"$root/scripts/drive-wizard.sh" "$work/last-page.png" mono DeviceFirmwareUpdater.exe
 
 if [ -n "$device" ]; then
   wait "$standin" || true
