@@ -60,6 +60,19 @@ namespace FirmwareUpdater.Tests
         }
 
         [Fact]
+        public void StandardHexGapIsFilledUpToTheNextDataRun()
+        {
+            string hex = Support.WriteHex(Path.Combine(Support.TempDir(), "G5.HEX"),
+                Tuple.Create(0x01004000u, Support.Pattern(256, 1)), Tuple.Create(0x01004200u, Support.Pattern(256, 2)));
+            string bin = Path.ChangeExtension(hex, ".fwb");
+
+            Assert.True(IntelHex.ConvertFileFromIntelToBinary(hex, bin, ProtocolType.Standard));
+            byte[] binary = File.ReadAllBytes(bin);
+            Assert.All(binary.Skip(4 + 256).Take(256), b => Assert.Equal(0xFF, b));
+            Assert.Equal(Support.Pattern(256, 2), binary.Skip(4 + 512).ToArray());
+        }
+
+        [Fact]
         public void EnhancedHexBecomesSegmentsWithAddressAndLength()
         {
             string hex = Support.WriteHex(Path.Combine(Support.TempDir(), "SDI.HEX"),

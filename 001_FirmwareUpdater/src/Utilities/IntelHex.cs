@@ -241,7 +241,7 @@ namespace FirmwareUpdater.Utilities
                             {
                                 if (currentAddress > 0)
                                 {
-                                    for (uint i = currentEndAddress; i < currentAddress - 1; i++)
+                                    for (uint i = currentEndAddress; i < currentAddress; i++)
                                     {
                                         currentEndAddress++;
                                         arraySize++;
