@@ -144,13 +144,8 @@ namespace Wizard
         internal CancelEventHandler WizardNextHandlers;
         internal CancelEventHandler WizardBackHandlers;
         internal CancelEventHandler WizardFinishHandlers;
-        private CancelEventHandler _setActiveHandlers;
 
-        public event CancelEventHandler SetActive
-        {
-            add { _setActiveHandlers += value; }
-            remove { _setActiveHandlers -= value; }
-        }
+        public event CancelEventHandler SetActive;
 
         public event CancelEventHandler WizardNext
         {
@@ -196,7 +191,7 @@ namespace Wizard
 
         internal bool RaiseSetActive()
         {
-            return Raise(_setActiveHandlers);
+            return Raise(SetActive);
         }
 
         /// <summary>
