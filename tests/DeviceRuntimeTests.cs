@@ -31,6 +31,18 @@ namespace FirmwareUpdater.Tests
             Assert.True(done.WaitOne(10000), kind + " did not complete");
         }
 
+        private sealed class IdleWorker : WorkerThread
+        {
+            public IdleWorker() : base("IdleWorker") { }
+            protected override void WorkerThreadMain() { }
+        }
+
+        [Fact]
+        public void WorkerThatWasNeverStartedCanBeDisposed()
+        {
+            new IdleWorker().Dispose();
+        }
+
         [Fact]
         public void StartUploadStartsProgrammingAtTheLoadAddress()
         {

@@ -132,6 +132,33 @@ namespace FirmwareUpdater.Tests
             Assert.Equal(2, control.TotalSegmentNbr);
             Assert.Equal(1, control.CurSegmentNbr);
             Assert.Equal(30, control.CurSegmentTotalSize);
+            Assert.Equal(10, control.TotalReadSize);
+            Manager.Instance.CloseBinaryFileStream();
+        }
+
+        [Fact]
+        public void G6BootCodeStartsAtTheG6BootAddress()
+        {
+            Manager manager = Manager.Instance;
+            manager.CloseBinaryFileStream();
+            manager.HexFilenameAndPath = Support.WriteHex(Path.Combine(Support.TempDir(), "G61_BOOT_V1.00.HEX"), Tuple.Create(0x08000000u, Support.Pattern(64, 1)));
+            File.Delete(manager.BinaryFilenameAndPath);
+            Assert.True(manager.ConvertAndOpenBinaryFileStream());
+            manager.ProgControl = new ProgControlRecord();
+
+            manager.LoadProgramControl();
+            Assert.Equal(0x08000000u, manager.ProgControl.StartProgAddr);
+            manager.CloseBinaryFileStream();
+        }
+
+        [Fact]
+        public void TrueBinaryFileIsUsedAsItIs()
+        {
+            byte[] image = new byte[] { 0x01, 0x00, 0x40, 0x00 }.Concat(Support.Pattern(32, 1)).ToArray();
+            string path = Path.Combine(Support.TempDir(), "G5_APP_V1.00.BIN");
+            File.WriteAllBytes(path, image);
+
+            Assert.Equal(image, Support.LoadFirmware(path));
             Manager.Instance.CloseBinaryFileStream();
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO.Ports;
+using System.Threading;
 using FirmwareUpdater.Device.Physical;
 using FirmwareUpdater.Device.Physical.SerialPort;
 using FirmwareUpdater.Firmware;
@@ -115,10 +116,33 @@ namespace FirmwareUpdater.Tests
         }
 
         [Fact]
-        public void OutgoingReplyIsHeaderPayloadAndChecksum()
+        public void FailingCommandHandlerEndsTheUploadOnce()
+        {
+            Feed(0x3E, 7, 0, 3, 5, 0x04, 0x05, 0, (byte)'G', (byte)'5');
+            int completions = 0;
+            var done = new ManualResetEvent(false);
+            var device = new LoggerDevice(new LoggerSerialPort(_port), true);
+            device.OnFileUploadComplete += () => { Interlocked.Increment(ref completions); done.Set(); };
+
+            device.SetMessageHandlers((IFirmwareCommand command, out IFirmwareReply reply) => { throw new InvalidOperationException(); });
+            WorkerThread.GoWorkerThreads();
+            Assert.True(done.WaitOne(10000));
+            Thread.Sleep(200);
+            Assert.Equal(1, completions);
+            Assert.Equal(UploadResult.Terminated, Manager.Instance.UploadResult);
+            device.Dispose();
+        }
+
+        [Fact]
+        public void OutgoingReplyCarriesAChecksumOnlyWhenChecksumsAreEnabled()
         {
             var start = new StartUploadSdiCommand(new Messages.Record.StartUploadRecord(1, 0, 69, 0, new byte[] { 0x41 }));
 
+            _protocol.SendOutgoingReply(new StartUploadReply(start, 0x01004000));
+            Assert.Equal(new byte[] { 0x31, 4, 0, 0x01, 0x00, 0x40, 0x00 }, _port.Outgoing.ToArray());
+
+            _port.Outgoing.Clear();
+            Manager.Instance.Checksum = ChecksumState.Enabled;
             _protocol.SendOutgoingReply(new StartUploadReply(start, 0x01004000));
 
             ushort sum = 0x31 + 4 + 0x01 + 0x40;

@@ -88,7 +88,8 @@ namespace FirmwareUpdater
 						//completed yet. According to this Abort() or Join() or Interrupt() cannot be
 						//used.
 						_worker.Abort();
-						_worker.Join();
+						if (_worker.IsAlive)
+							_worker.Join();
 					}//if
 
 					Disposed = true;

@@ -1,8 +1,8 @@
 /*
  * Part of the device stand-in (see Program.cs): the bootloader of a G5, RVT2 or SDI-12 device as
  * the upload protocol expects it. Packets from the device: command byte, payload length (LSB
- * first), payload. Replies from the updater: the same header and payload, then a 2-byte checksum
- * (the 16-bit sum of header and payload, LSB first).
+ * first), payload. Replies from the updater: the same header and payload; the updater sets
+ * checksums to not used for these devices, so neither side sends one.
  */
 using System;
 using System.IO;
@@ -113,7 +113,7 @@ namespace DeviceStandIn
         }
 
         /// <summary>
-        /// Reads one reply (header, payload, checksum) and checks its checksum.
+        /// Reads one reply (header, payload).
         /// </summary>
         private byte[] Receive()
         {
@@ -122,12 +122,6 @@ namespace DeviceStandIn
             byte[] reply = new byte[3 + length];
             Array.Copy(header, reply, 3);
             Array.Copy(Read(length), 0, reply, 3, length);
-            byte[] checksum = Read(2);
-            int sum = 0;
-            foreach (byte b in reply)
-                sum += b;
-            if ((ushort)sum != checksum[0] + (checksum[1] << 8))
-                throw new InvalidDataException("bad checksum on reply " + Kind(reply[0]));
             return reply;
         }
 

@@ -21,7 +21,7 @@ namespace DeviceStandIn
             while (port.ReadByte() != 0xFF)
             {
             }
-            port.Write("boot code version: 3.5.3\r\nSelf Test Completed\r\n");
+            port.Write("Boot Code Version: 3.5.3\r\nSelf Test Completed\r\n");
             var line = new StringBuilder();
             while (true)
             {

@@ -288,8 +288,8 @@ namespace FirmwareUpdater.Device
                             do
                             {
                                 recvStr += (char)SerialPort.ReadByte();
-                            } while (recvStr.IndexOf(BootCodeVersionStr) <= -1
-                                     || recvStr.Substring(recvStr.IndexOf(BootCodeVersionStr)).IndexOf("\r\n") <= -1);
+                            } while (recvStr.ToLower().IndexOf(BootCodeVersionStr) <= -1
+                                     || recvStr.Substring(recvStr.ToLower().IndexOf(BootCodeVersionStr)).IndexOf("\r\n") <= -1);
 
                             Thread.CurrentThread.Priority = ThreadPriority.Normal;
                             bootCodeVersion = ParseReplyForBootCodeVersion(recvStr);

@@ -599,6 +599,10 @@ namespace FirmwareUpdater.Firmware
                     if (!IntelHex.ConvertFileFromIntelToBinary(this.HexFilenameAndPath, this.BinaryFilenameAndPath, this.Protocol))
                         return false;
                 }
+                else
+                {
+                    File.Copy(this.HexFilenameAndPath, this.BinaryFilenameAndPath, true);
+                }
             }
             
             ProgControl.FileSizeB = FileUtils.GetFileSizeInBytes(this.BinaryFilenameAndPath);
@@ -830,6 +834,7 @@ namespace FirmwareUpdater.Firmware
                 else
                 {
                     readBytesNum = FileUtils.FileRead(Manager.Instance.BinFileHandle, ref fourBytes, 0, UploadAddressSize);
+                    Manager.Instance.ProgControl.TotalReadSize += readBytesNum;
                     if (readBytesNum != UploadAddressSize)
                     {
                         throw new Exception("Wrong upload address read from the file");
@@ -841,6 +846,10 @@ namespace FirmwareUpdater.Firmware
                         {
                             fourBytes = FirmwareUpdater.Utilities.Extension.ToBigEndianBytes((uint)RVT2BootStartAddr, 4);
                         }
+                        else if (Manager.Instance.SelectedModelType == ModelType.G6)
+                        {
+                            fourBytes = FirmwareUpdater.Utilities.Extension.ToBigEndianBytes((uint)G6BootStartAddr, 4);
+                        }
                         else
                         {
                             fourBytes = FirmwareUpdater.Utilities.Extension.ToBigEndianBytes((uint)NormalBootStartAddr, 4);
@@ -851,7 +860,6 @@ namespace FirmwareUpdater.Firmware
                 Manager.Instance.ProgControl.IsReprogramming = true;
                 Manager.Instance.ProgControl.StartProgAddr = MiscUtils.ValueFromBytesInBigEndian(fourBytes, UploadAddressSize);
                 Manager.Instance.ProgControl.CurProgAddr = Manager.Instance.ProgControl.StartProgAddr;
-                Manager.Instance.ProgControl.TotalReadSize += readBytesNum;
             }
         }
 

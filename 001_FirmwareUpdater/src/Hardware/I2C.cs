@@ -128,6 +128,7 @@ namespace FirmwareUpdater.Hardware
 							0)) //overlapped
 						{
 							s_updaterLog.AddError("I2C: Could not set I2C clock rate");
+							Close();
 							return false;
 						}
 						return true;

@@ -72,18 +72,18 @@ namespace FirmwareUpdater.Logging
         /// </summary>
         private void WriteLog()
         {
-            if (File.Exists(this.FilenameAndPath))
-            {
-                File.Delete(this.FilenameAndPath);
-            }
-
-            if (_log.Length == 0)
-            {
-                return;
-            }
-
             lock(logLock)
             {
+                if (File.Exists(this.FilenameAndPath))
+                {
+                    File.Delete(this.FilenameAndPath);
+                }
+
+                if (_log.Length == 0)
+                {
+                    return;
+                }
+
                 using (StreamWriter writer = File.CreateText(this.FilenameAndPath))
                 {
                     writer.Write(_log);

@@ -114,7 +114,6 @@ namespace FirmwareUpdater.Utilities {
 			lock (_syncLock) {
 				if (!_cacheModified)
 					return;
-				_cacheModified = false; // not cache Flush does not refresh from file
 				StreamWriter stream = new StreamWriter(_filenameAndPath);
 				try {
 					bool needSectionSeparator = false;
@@ -135,6 +134,7 @@ namespace FirmwareUpdater.Utilities {
 				} finally {
 					stream.Close();
 				}
+				_cacheModified = false; // not cache Flush does not refresh from file
 			} // lock
 		}
 
@@ -149,11 +149,11 @@ namespace FirmwareUpdater.Utilities {
 		/// <param name="defaultValue">Value if Key Name is not found</param>
 		/// <returns></returns>
 		public string GetValue(string sectionName, string key, string defaultValue) {
-			if (_lazy) {
-				_lazy = false;
-				Refresh();
-			}
 			lock (_syncLock) {
+				if (_lazy) {
+					_lazy = false;
+					Refresh();
+				}
 				Dictionary<string, string> tempSection;
 				string tempValue;
 				if (!_sections.TryGetValue(sectionName, out tempSection))
@@ -171,11 +171,11 @@ namespace FirmwareUpdater.Utilities {
 		/// <param name="key">Key Name</param>
 		/// <param name="value">Value to set</param>
 		public void SetValue(string sectionName, string key, string value) {
-			if (_lazy) {
-				_lazy = false;
-				Refresh();
-			}
 			lock (_syncLock) {
+				if (_lazy) {
+					_lazy = false;
+					Refresh();
+				}
 				_cacheModified = true;
 				Dictionary<string, string> tempSection;
 				if (!_sections.TryGetValue(sectionName, out tempSection)) {

@@ -188,7 +188,7 @@ namespace FirmwareUpdater.Utilities
                         return false;
                     }
 
-                    if (recBuffer[0] != 0x0D && recBuffer[1] != 0x0A)
+                    if (recBuffer[0] != 0x0D || recBuffer[1] != 0x0A)
                     {
                         return false;
                     }
@@ -308,7 +308,7 @@ namespace FirmwareUpdater.Utilities
                                 uint currFill = (uint)(arraySize % 4);
                                 if (currFill != 0)
                                 {
-                                    FileUtils.FileWrite(fileHhandle, fill, (4 - (int)(currFill)));
+                                    FileUtils.FileWrite(fileHhandle, ProgFillChar, (4 - (int)(currFill)));
                                 }
                             }
                             else

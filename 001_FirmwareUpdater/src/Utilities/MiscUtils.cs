@@ -84,7 +84,7 @@ namespace FirmwareUpdater.Utilities
             double noOfBlock = 0;
 
             // compute the no. of blocks involved 
-            noOfBlock = fileSizeB / blockSize;
+            noOfBlock = Math.Ceiling((double)fileSizeB / blockSize);
             
             double totalTransferTime = ((noOfBlock * blockTransferTimeSec) + noOfSecs);
 

@@ -59,7 +59,8 @@ namespace FirmwareUpdater.Device.Physical
                         _bootstrapCommunicationThread.StopWorker();
                     }
 
-                    _protocol.Dispose();
+                    if (_protocol != null)
+                        _protocol.Dispose();
                 }
 
                 _isDisposed = true;
@@ -97,7 +98,21 @@ namespace FirmwareUpdater.Device.Physical
                     _device.OnRefreshProgress(Firmware.Manager.Instance.ProgControl);
 
                 Cursor.Current = Cursors.WaitCursor;
-                _device._protocol.Start(PortOffWaitTimeMs);
+                try
+                {
+                    _device._protocol.Start(PortOffWaitTimeMs);
+                }
+                catch (Exception ex)
+                {
+                    Manager.Instance.CurState = UploadState.Idle;
+                    Manager.Instance.UploadResult = UploadResult.Terminated;
+
+                    if (_device.OnFileUploadComplete != null)
+                        _device.OnFileUploadComplete();
+
+                    _updaterLog.AddError("Failed to open the port. Exception : " + ex);
+                    exitLoop = true;
+                }
                 Cursor.Current = Cursors.Default;
 
                 while (!exitLoop)
@@ -160,30 +175,25 @@ namespace FirmwareUpdater.Device.Physical
                             IFirmwareCommand incomingCommand = (IFirmwareCommand) message;
                             IFirmwareReply outgoingReply = null;
 
-                            try
+                            if (_device._commandHandler != null)
+                                _device._commandHandler(incomingCommand, out outgoingReply);
+
+                            if (outgoingReply == null || outgoingReply is ProgramDataOkReply)
                             {
-                                if (_device._commandHandler != null)
-                                    _device._commandHandler(incomingCommand, out outgoingReply);
+                                Manager.Instance.CurState = UploadState.Idle;
+
+                                if (_device.OnFileUploadComplete != null)
+                                    _device.OnFileUploadComplete();
+
+                                exitLoop = true;
                             }
-                            finally
+                            else
                             {
-                                if (outgoingReply == null || outgoingReply is ProgramDataOkReply)
-                                {
-                                    Manager.Instance.CurState = UploadState.Idle;
-
-                                    if (_device.OnFileUploadComplete != null)
-                                        _device.OnFileUploadComplete();
-
-                                    exitLoop = true;
-                                }
-                                else
-                                {
-                                    _device._protocol.SendOutgoingReply(outgoingReply);
-                                }
-
-                                if (_device.OnRefreshProgress != null)
-                                    _device.OnRefreshProgress(Firmware.Manager.Instance.ProgControl);
+                                _device._protocol.SendOutgoingReply(outgoingReply);
                             }
+
+                            if (_device.OnRefreshProgress != null)
+                                _device.OnRefreshProgress(Firmware.Manager.Instance.ProgControl);
                         }
                     }
                     catch (ThreadAbortException)

@@ -234,7 +234,7 @@ namespace FirmwareUpdater.Device.Physical
             CheckPacket(packet);
 
             byteChecksum = 
-                (Manager.Instance.Checksum == ChecksumState.NotUsed) ? 
+                (Manager.Instance.Checksum == ChecksumState.Enabled) ? 
                     BitConverter.GetBytes(packet.Checksum) : null;
 
             return packet.Payload;

@@ -349,9 +349,11 @@ namespace FirmwareUpdater.Device.Physical
                     // Dispose of managed resources:
                     if (null != _serialPort)
                     {
+                        _serialPort.DataReceived -= DataReceivedHandler;
                         // Discard:
                         _serialPort.ClosePort(1);
                     }
+                    _dataIsReadyEvent.Close();
                 }
 
                 // Mark as disposed:

@@ -29,7 +29,9 @@ namespace FirmwareUpdater.Messages.Reply {
 		}
 		
 		internal static MoreProgramDataReply Deserialize(ArraySegment<byte> payloadSegment) {
-			return new MoreProgramDataReply(payloadSegment.Array);
+			var programData = new byte[payloadSegment.Count];
+			Array.Copy(payloadSegment.Array, payloadSegment.Offset, programData, 0, payloadSegment.Count);
+			return new MoreProgramDataReply(programData);
 		}
 		
 		/// <summary>

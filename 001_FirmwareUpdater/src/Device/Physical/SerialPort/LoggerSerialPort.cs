@@ -88,6 +88,7 @@ namespace FirmwareUpdater.Device.Physical.SerialPort
             {
                 PowerOn = false;
                 DriverOn = false;
+                throw;
             }
         }
 

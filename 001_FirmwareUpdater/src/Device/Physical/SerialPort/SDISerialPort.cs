@@ -194,9 +194,10 @@ namespace FirmwareUpdater.Device.Physical.SerialPort
             {
                 while (true)
                 {
-                    if (IsDataInReceiver())
+                    var handler = DataReceived;
+                    if (handler != null && IsDataInReceiver())
                     {
-                        DataReceived(this, null);
+                        handler(this, null);
                     }
                     Thread.Sleep(1);
                 }
@@ -278,18 +279,12 @@ namespace FirmwareUpdater.Device.Physical.SerialPort
             byte[] recBuffer;
             // We allocated the byte array to store the data to be transmitted
             // on the SDI port, so we read the data we transmitted.
-            try
+            lock (_syncLock)
             {
-                lock (_syncLock)
-                {
-                    Uart.SendBuffer(UartCh, buffer, offset, count);
-                }
+                Uart.SendBuffer(UartCh, buffer, offset, count);
             }
-            finally
-            {
-                recBuffer = new byte[count];
-                Read(recBuffer, 0, count);
-            }
+            recBuffer = new byte[count];
+            Read(recBuffer, 0, count);
         }
 
         /// <summary>Discards data from the serial driver's transmit buffer.</summary>
