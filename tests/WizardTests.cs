@@ -4,7 +4,9 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using FirmwareUpdater.Utilities;
+using Microsoft.Win32;
 using UpdaterUI;
+using UpdaterUI.Driver;
 using UpdaterUI.Forms;
 using UpdaterUI.Utilities;
 using Wizard;
@@ -157,6 +159,43 @@ namespace FirmwareUpdater.Tests
                 File.WriteAllText(Path.Combine(_dir, "update(" + i + ").log"), "");
             Assert.Equal(Path.Combine(_dir, "update(6).log"), call(log));
             Assert.Equal("AppUtilsException", Assert.Throws<TargetInvocationException>(() => call(Path.Combine(_dir, "update"))).InnerException.GetType().Name);
+        }
+
+        [Fact]
+        public void UnloadDeactivatesTheDriverFoundAmongTheActiveOnes()
+        {
+            string active = @"Drivers\Active\" + Guid.NewGuid().ToString("N");
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(active))
+            {
+                key.SetValue("Key", @"Drivers\BuiltIn\SCX");
+                key.SetValue("Hnd", 1);
+            }
+            try
+            {
+                Assert.True(new SCXDriver().Unload());
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(active);
+            }
+        }
+
+        [Fact]
+        public void FileUtilitiesWriteRepeatedBytesAndCopyAndCompareWholeFiles()
+        {
+            string filled = Path.Combine(_dir, "filled.bin");
+            using (FileStream file = File.Create(filled))
+                FileUtilities.FileWrite(file, 0xFF, 3);
+            Assert.Equal(new byte[] { 0xFF, 0xFF, 0xFF }, File.ReadAllBytes(filled));
+
+            string other = Path.Combine(_dir, "other.bin");
+            File.WriteAllBytes(other, new byte[] { 0xFF, 0x00, 0xFF });
+            Assert.False(FileUtilities.FileCompare(filled, other));
+
+            Directory.CreateDirectory(Path.Combine(_dir, "from"));
+            File.WriteAllText(Path.Combine(_dir, "from", "README"), "notes");
+            DirectoryUtilities.CopyDirectory(Path.Combine(_dir, "from"), Path.Combine(_dir, "to"));
+            Assert.Equal("notes", File.ReadAllText(Path.Combine(_dir, "to", "README")));
         }
     }
 }

@@ -209,9 +209,9 @@ namespace UpdaterUI.Driver
                         // that.
                         string entry = (string)key.GetValue(DevloadDevkeyValname);
                         if(entry == BuiltInKeyRegistryPath) {
-                            // The Hnd value is unboxed as uint, then converted to int and to
-                            // IntPtr, the handle form DeactivateDevice takes.
-                            int hDevice = (int)(uint)key.GetValue(DevloadHandleValname);
+                            // The Hnd value is a DWORD, which the registry hands back as a boxed
+                            // int; it is converted to IntPtr, the handle form DeactivateDevice takes.
+                            int hDevice = (int)key.GetValue(DevloadHandleValname);
                             if(!DeactivateDevice((IntPtr)hDevice)) {
                                 int err = Win32M.GetLastError();
                                 string msg = "Failed to unload driver '" + DriverName + "' - DeactivateDevice failed: " + err;

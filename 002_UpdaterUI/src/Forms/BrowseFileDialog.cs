@@ -244,6 +244,7 @@ namespace UpdaterUI.Forms
             }
 
             p.AutoScrollPosition = new System.Drawing.Point(p.AutoScrollPosition.X + p.Width, p.AutoScrollPosition.Y + p.Width);
+            g.Dispose();
         }
 
         /// <summary>

@@ -55,7 +55,7 @@ namespace UpdaterUI.Utilities
 					if ( Directory.Exists( entry ) )
 						CopyDirectory( entry, destinationPath + Path.GetFileName( entry ) );
 					else
-						FileUtilities.FileCopy( entry, destinationPath + Path.GetFileName( entry ), true );
+						File.Copy( entry, destinationPath + Path.GetFileName( entry ), true );
 				}
 			}
 		}  
@@ -73,7 +73,7 @@ namespace UpdaterUI.Utilities
 				{
 					DirectoryInfo directory = new DirectoryInfo( path );
 					directory.Attributes = FileAttributes.Normal;
-					foreach ( FileSystemInfo info in directory.GetFileSystemInfos( "*" ) )
+					foreach ( FileSystemInfo info in directory.GetFileSystemInfos( "*", SearchOption.AllDirectories ) )
 					{
 						info.Attributes = FileAttributes.Normal;
 					}

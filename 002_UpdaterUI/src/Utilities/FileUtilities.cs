@@ -20,8 +20,9 @@ namespace UpdaterUI.Utilities
 
         public static void FileWrite(FileStream fileHandle, byte b, int count)
         {
-            byte[] buffer = new byte[1];
-            buffer[0] = b;
+            byte[] buffer = new byte[count];
+            for (int i = 0; i < count; i++)
+                buffer[i] = b;
             FileWrite(fileHandle, buffer, buffer.Length);
         }
 
@@ -56,11 +57,11 @@ namespace UpdaterUI.Utilities
         /// <param name="offset">Position in the file to start reading the bytes from.</param>
         /// <param name="length">Length of the array of bytes</param>
         /// <returns>Number of bytes actually read.</returns>
-        public static ushort FileRead(FileStream fileHandle, ref byte[] buffer, int offset, int length)
+        public static int FileRead(FileStream fileHandle, ref byte[] buffer, int offset, int length)
         {
             try
             {
-                return (ushort)fileHandle.Read(buffer, offset, length);
+                return fileHandle.Read(buffer, offset, length);
             }
             catch (FileUtilitiesException)
             {
@@ -207,14 +208,13 @@ namespace UpdaterUI.Utilities
         }
 
         /// <summary>
-        /// Compares the length of two files
+        /// Compares the length and the contents of two files
         /// </summary>
         /// <param name="sourceFilenameAndPath">The path of the first file
         /// to compare.</param>
         /// <param name="filenameAndPathToCompare">The path of the second
         /// file to compare.</param>
-        /// <returns>True if the size of 1 file is equal to the length of
-        /// the other.
+        /// <returns>True if 1 file holds the same bytes as the other.
         /// False otherwise.</returns>
         public static bool FileCompare(String sourceFilenameAndPath, 
                                        String filenameAndPathToCompare)
@@ -258,7 +258,16 @@ namespace UpdaterUI.Utilities
                 // Compare lengths.
                 if (fileHandle1.Length != fileHandle2.Length)
                     return false;
-                
+
+                // Compare contents.
+                int b;
+                do
+                {
+                    b = fileHandle1.ReadByte();
+                    if (b != fileHandle2.ReadByte())
+                        return false;
+                } while (b != -1);
+
                 return true;
             }
             finally

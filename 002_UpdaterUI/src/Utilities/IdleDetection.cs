@@ -63,13 +63,18 @@ namespace UpdaterUI.Utilities
                 if(!s_doRun) break; // Stop thread if heartbeat cycle has ended
                 // Example: last activity at 10:00:00 gives a limit of 10:03:00, and the timeout
                 // fires on the first check after that, up to about a second late.
-                DateTime max = s_lastActivityTime.AddSeconds(MaxIdleSeconds);
+                DateTime max;
+                lock(s_lastActivityLock) {
+                    max = s_lastActivityTime.AddSeconds(MaxIdleSeconds);
+                }
                 DateTime now = GetLocalTime();
                 if(max < now) {
                     s_instance.NotifyTimeout();
                     // Resetting the time keeps the event from firing again every second; the next
                     // one comes only after another 180 idle seconds.
-                    s_lastActivityTime = GetLocalTime(); // DateTime always follow a desired time flow
+                    lock(s_lastActivityLock) {
+                        s_lastActivityTime = GetLocalTime(); // DateTime always follow a desired time flow
+                    }
                 }
                 Thread.Sleep(CheckIdleTimeIntervalSeconds * 1000);
             }
@@ -89,7 +94,9 @@ namespace UpdaterUI.Utilities
 
         public static void Resume()
         {
-            s_lastActivityTime = GetLocalTime(); // DateTime always follow a desired time flow
+            lock(s_lastActivityLock) {
+                s_lastActivityTime = GetLocalTime(); // DateTime always follow a desired time flow
+            }
             s_wait.Set();
         }
 

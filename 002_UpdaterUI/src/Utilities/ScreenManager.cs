@@ -56,12 +56,12 @@ namespace UpdaterUI.Utilities
             [DllImport("coredll.dll")]
             static extern bool SystemParametersInfo(uint uAction, uint uparam, ref Rect rect, uint fuWinIni);
 
-            const uint WM_SETTINGCHANGE = 0x001A;
+            const uint SPIF_SENDCHANGE = 0x0002;
             const uint SPI_SETWORKAREA = 0x002F;
 
             public static void SetWorkArea(Rect rect)
             {
-                SystemParametersInfo(SPI_SETWORKAREA, 0, ref rect, WM_SETTINGCHANGE);
+                SystemParametersInfo(SPI_SETWORKAREA, 0, ref rect, SPIF_SENDCHANGE);
             }
         }
 
