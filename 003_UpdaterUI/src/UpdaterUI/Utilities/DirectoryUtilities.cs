@@ -63,7 +63,7 @@ namespace UpdaterUI.Utilities
                     }
                     else
                     {
-                        FileUtilities.FileCopy(entry, destinationPath + Path.GetFileName(entry), true);
+                        File.Copy(entry, destinationPath + Path.GetFileName(entry), true);
                     }
                 }
             }
@@ -77,7 +77,7 @@ namespace UpdaterUI.Utilities
                 {
                     DirectoryInfo baseDir = new DirectoryInfo(path);
                     baseDir.Attributes = FileAttributes.Normal;
-                    foreach (FileSystemInfo fis in baseDir.GetFileSystemInfos("*"))
+                    foreach (FileSystemInfo fis in baseDir.GetFileSystemInfos("*", SearchOption.AllDirectories))
                     {
                         fis.Attributes = FileAttributes.Normal;
                     }

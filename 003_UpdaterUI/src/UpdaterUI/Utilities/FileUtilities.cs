@@ -13,7 +13,11 @@ namespace UpdaterUI.Utilities
 
         public static void FileWrite(FileStream fileHandle, byte b, int count)
         {
-            byte[] buffer = new byte[] { b };
+            byte[] buffer = new byte[count];
+            for (int i = 0; i < count; i++)
+            {
+                buffer[i] = b;
+            }
             FileWrite(fileHandle, buffer, buffer.Length);
         }
 
@@ -33,11 +37,11 @@ namespace UpdaterUI.Utilities
             }
         }
 
-        public static ushort FileRead(FileStream fileHandle, ref byte[] buffer, int offset, int length)
+        public static int FileRead(FileStream fileHandle, ref byte[] buffer, int offset, int length)
         {
             try
             {
-                return (ushort) fileHandle.Read(buffer, offset, length);
+                return fileHandle.Read(buffer, offset, length);
             }
             catch (FileUtilitiesException)
             {
@@ -226,6 +230,17 @@ namespace UpdaterUI.Utilities
                 {
                     return false;
                 }
+
+                // then the contents
+                int b;
+                do
+                {
+                    b = file1.ReadByte();
+                    if (b != file2.ReadByte())
+                    {
+                        return false;
+                    }
+                } while (b != -1);
 
                 return true;
             }
