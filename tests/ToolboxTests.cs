@@ -75,6 +75,30 @@ namespace FirmwareUpdater.Tests
         }
 
         [Fact]
+        public void BackOnTheAlphaKeyboardRemovesTheLastCharacter()
+        {
+            InputForm form = InputForm.Instance;
+            form.SetMode(CustomKeyboard.Mode.ALPHA);
+            form.TextBoxText = string.Empty;
+            var timer = new Timer { Interval = 500 };
+            timer.Tick += (s, e) =>
+            {
+                timer.Stop();
+                Control panel = Find<CustomKeyboard.AlphaKeyboardPanel>(form, p => p.Visible);
+                Tap(panel, 3, 2, 6, 15);
+                Tap(panel, 3, 3, 6, 15);
+                Support.PumpUntil(() => form.TextBoxText.Length == 2, 5000);
+                Tap(panel, 0, 13, 6, 15);
+                Support.PumpUntil(() => form.TextBoxText.Length == 1, 5000);
+                Raise(form.btnOK, "OnClick", EventArgs.Empty);
+            };
+            timer.Start();
+
+            Assert.Equal(DialogResult.OK, form.ShowDialog());
+            Assert.Equal("a", form.TextBoxText.ToLower());
+        }
+
+        [Fact]
         public void CancelLeavesTheInputFormWithCancel()
         {
             InputForm form = InputForm.Instance;

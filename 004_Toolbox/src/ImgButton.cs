@@ -90,6 +90,7 @@ namespace Toolbox
 
             Graphics g = Graphics.FromImage(clone);
             var fnt = Font;
+            var captionBrush = new SolidBrush(ForeColor);
 
             if (!string.IsNullOrEmpty(_caption))
             {
@@ -110,9 +111,9 @@ namespace Toolbox
                         Line2Y =  ClientSize.Height - line2Size.Height - 1;
                         Line1Y = Line2Y - line1Size.Height - 2;
                     }
-                    g.DrawString(line1, fnt, new SolidBrush(ForeColor),
+                    g.DrawString(line1, fnt, captionBrush,
                         (ClientSize.Width - line1Size.Width) / 2, Line1Y);
-                    g.DrawString(line2, fnt, new SolidBrush(ForeColor),
+                    g.DrawString(line2, fnt, captionBrush,
                         (ClientSize.Width - line2Size.Width) / 2, Line2Y);
                 }
                 else
@@ -121,11 +122,12 @@ namespace Toolbox
                     var size = g.MeasureString(text, Font);
                     // A single line is centred horizontally and sits 2 pixels above the bottom
                     // edge.
-                    g.DrawString(text, fnt, new SolidBrush(ForeColor),
+                    g.DrawString(text, fnt, captionBrush,
                         (ClientSize.Width - size.Width) / 2, ClientSize.Height - size.Height - 2);
                 }
             }
             e.Graphics.DrawImage(clone, 0, 0);
+            captionBrush.Dispose();
             g.Dispose();
             clone.Dispose();
         }
@@ -174,6 +176,10 @@ namespace Toolbox
             }
 
             BgImageName = sName;
+            if (BgImage != null)
+            {
+                BgImage.Dispose();
+            }
             BgImage = ImgUtilities.GetBitmap(sName);
         }
 

@@ -241,8 +241,10 @@ namespace Toolbox
         private void LoggerMessageBox_Paint(object sender, PaintEventArgs e)
         {
             var rect = new Rectangle(0, 0, Width, Height);
-            var pen = new Pen(Color.Black);
-            e.Graphics.DrawRectangle(pen, rect);
+            using (var pen = new Pen(Color.Black))
+            {
+                e.Graphics.DrawRectangle(pen, rect);
+            }
         }
     }
 }

@@ -30,6 +30,9 @@ namespace Toolbox
         private WaitForm()
         {
             InitializeComponent();
+            // The handle belongs to the thread that builds the window, so that InvokeRequired
+            // sends a ShowWait or HideWait from any other thread over to it.
+            CreateHandle();
             _font = new Font("Tahoma", 9, FontStyle.Regular);
             _brush = new SolidBrush(ForeColor);
             _format = new StringFormat();
