@@ -1,6 +1,9 @@
 using System;
+using System.IO;
 using System.IO.Ports;
+using System.Threading;
 using FirmwareUpdater.Device;
+using FirmwareUpdater.Device.Physical.SerialPort;
 using FirmwareUpdater.Firmware;
 using FirmwareUpdater.Hardware;
 using FirmwareUpdater.Utilities;
@@ -104,6 +107,25 @@ namespace FirmwareUpdater.Tests
                 Assert.Equal("SN4711", serialNumber);
                 Assert.Equal("105", firmwareVersion);
                 Assert.True(device.Wait(5000));
+            }
+        }
+
+        [Fact]
+        public void SdiPortStillTellsOfDataThatCameBeforeAnyoneListened()
+        {
+            using (var link = new PtyLink(Support.SdiLinkA))
+            {
+                var port = new SDISerialPort(SDIPortMgr.GetSetting("A"));
+                port.Open();
+                port.TurnPortPowerOn();
+                using (var device = new FileStream(link.DeviceEnd, FileMode.Open, FileAccess.Write))
+                    Assert.True(Support.PumpUntil(() => { device.WriteByte(0x41); device.Flush(); return port.BytesToRead > 0; }, 2000));
+                Thread.Sleep(100);
+                int told = 0;
+
+                port.DataReceived += (sender, e) => Interlocked.Increment(ref told);
+                Assert.True(Support.PumpUntil(() => told > 0, 2000));
+                port.Close();
             }
         }
 

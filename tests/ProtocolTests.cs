@@ -32,7 +32,8 @@ namespace FirmwareUpdater.Tests
             public int BaudRate { get; set; } = 9600;
             public int BytesToRead { get { return Incoming.Count; } }
             public string PortName { get; set; }
-            public void Open() { }
+            public bool Refuses;
+            public void Open() { if (Refuses) throw new UnauthorizedAccessException(); }
             public void Close() { }
             public int Read(byte[] buffer, int offset, int count)
             {
@@ -129,6 +130,21 @@ namespace FirmwareUpdater.Tests
             Assert.True(done.WaitOne(10000));
             Thread.Sleep(200);
             Assert.Equal(1, completions);
+            Assert.Equal(UploadResult.Terminated, Manager.Instance.UploadResult);
+            device.Dispose();
+        }
+
+        [Fact]
+        public void PortThatCannotBeOpenedEndsTheUploadAsTerminated()
+        {
+            _port.Refuses = true;
+            var done = new ManualResetEvent(false);
+            var device = new LoggerDevice(new LoggerSerialPort(_port), true);
+            device.OnFileUploadComplete += () => done.Set();
+
+            device.SetMessageHandlers((IFirmwareCommand command, out IFirmwareReply reply) => { reply = null; });
+            WorkerThread.GoWorkerThreads();
+            Assert.True(done.WaitOne(10000));
             Assert.Equal(UploadResult.Terminated, Manager.Instance.UploadResult);
             device.Dispose();
         }

@@ -141,7 +141,7 @@ static void Pump(Uart *uart, int ch)
     uint8_t buffer[256];
     while (fd >= 0 && c->rxCount < FIFO_SIZE) {
         ssize_t n = read(fd, buffer, (size_t)(FIFO_SIZE - c->rxCount));
-        if (n < 0 && errno != EAGAIN)
+        if (n == 0 || (n < 0 && errno != EAGAIN)) /* hung up, or failed */
             Unlink(c);
         if (n <= 0)
             break;
