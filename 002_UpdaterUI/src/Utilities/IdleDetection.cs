@@ -72,9 +72,7 @@ namespace UpdaterUI.Utilities
                     s_instance.NotifyTimeout();
                     // Resetting the time keeps the event from firing again every second; the next
                     // one comes only after another 180 idle seconds.
-                    lock(s_lastActivityLock) {
-                        s_lastActivityTime = GetLocalTime(); // DateTime always follow a desired time flow
-                    }
+                    LastActivity = GetLocalTime(); // DateTime always follow a desired time flow
                 }
                 Thread.Sleep(CheckIdleTimeIntervalSeconds * 1000);
             }
@@ -94,9 +92,7 @@ namespace UpdaterUI.Utilities
 
         public static void Resume()
         {
-            lock(s_lastActivityLock) {
-                s_lastActivityTime = GetLocalTime(); // DateTime always follow a desired time flow
-            }
+            LastActivity = GetLocalTime(); // DateTime always follow a desired time flow
             s_wait.Set();
         }
 
