@@ -16,16 +16,16 @@ namespace FirmwareUpdater.Hardware
 		private const int ClockRate = 100000;
 
 		internal static object I2CLock = new object();
-		private static int hI2CPort = -1;
+		private static int hI2CPort = Win32M.INVALID_HANDLE_VALUE;
 		private const string iPort = "I2C1:";
 
 
 
 		#region I2C'
 		private static int
-			IOCTL_I2C_READ = Win32M.CTL_CODE(5, I2C_FUNCTION_READ, 0, 1),
-			IOCTL_I2C_WRITE = Win32M.CTL_CODE(5, I2C_FUNCTION_WRITE, 0, 2),
-			IOCTL_I2C_TRANSFERT_RATE = Win32M.CTL_CODE(5, I2C_FUNCTION_TRANSFERT_RATE, 0, 2);
+			IOCTL_I2C_READ = Win32M.CTL_CODE(Win32M.FILE_DEVICE_DATALINK, I2C_FUNCTION_READ, Win32M.METHOD_BUFFERED, Win32M.FILE_READ_ACCESS),
+			IOCTL_I2C_WRITE = Win32M.CTL_CODE(Win32M.FILE_DEVICE_DATALINK, I2C_FUNCTION_WRITE, Win32M.METHOD_BUFFERED, Win32M.FILE_WRITE_ACCESS),
+			IOCTL_I2C_TRANSFERT_RATE = Win32M.CTL_CODE(Win32M.FILE_DEVICE_DATALINK, I2C_FUNCTION_TRANSFERT_RATE, Win32M.METHOD_BUFFERED, Win32M.FILE_WRITE_ACCESS);
 		#endregion
 		#endregion
 		#region I2C Structs
@@ -104,7 +104,7 @@ namespace FirmwareUpdater.Hardware
 				{
 					try
 					{
-						hI2CPort = (int)Win32M.CreateFile(iPort, //fileName
+						hI2CPort = Win32M.CreateFile(iPort, //fileName
 							Win32M.GENERIC_READ | Win32M.GENERIC_WRITE, //desiredAccess
 							Win32M.FILE_SHARE_READ | Win32M.FILE_SHARE_WRITE,// shareMode
 							(void*)0, //securityAttributes
@@ -166,7 +166,7 @@ namespace FirmwareUpdater.Hardware
 					}
 				}
 
-				hI2CPort = -1;
+				hI2CPort = Win32M.INVALID_HANDLE_VALUE;
 				return retVal;
 			}
 		}

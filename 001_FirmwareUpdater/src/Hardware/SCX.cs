@@ -16,10 +16,10 @@ namespace FirmwareUpdater.Hardware
         private const int SCX_FUNC_SEND_DATA = 0x810;
 
         private static int
-            IOCTL_SCX_SEND_SDI = Win32M.CTL_CODE(0x1b, SCX_FUNC_SEND_SDI, 0, 2),
-            IOCTL_SCX_WRITE_REGISTER = Win32M.CTL_CODE(0x1b, SCX_FUNC_WRITE_REGISTER, 0, 2),
-            IOCTL_SCX_READ_REGISTER = Win32M.CTL_CODE(0x1b, SCX_FUNC_READ_REGISTER, 0, 1),
-            IOCTL_SCX_SEND_DATA = Win32M.CTL_CODE(0x1b, SCX_FUNC_SEND_DATA, 0, 2);
+            IOCTL_SCX_SEND_SDI = Win32M.CTL_CODE(Win32M.FILE_DEVICE_SERIAL_PORT, SCX_FUNC_SEND_SDI, Win32M.METHOD_BUFFERED, Win32M.FILE_WRITE_ACCESS),
+            IOCTL_SCX_WRITE_REGISTER = Win32M.CTL_CODE(Win32M.FILE_DEVICE_SERIAL_PORT, SCX_FUNC_WRITE_REGISTER, Win32M.METHOD_BUFFERED, Win32M.FILE_WRITE_ACCESS),
+            IOCTL_SCX_READ_REGISTER = Win32M.CTL_CODE(Win32M.FILE_DEVICE_SERIAL_PORT, SCX_FUNC_READ_REGISTER, Win32M.METHOD_BUFFERED, Win32M.FILE_READ_ACCESS),
+            IOCTL_SCX_SEND_DATA = Win32M.CTL_CODE(Win32M.FILE_DEVICE_SERIAL_PORT, SCX_FUNC_SEND_DATA, Win32M.METHOD_BUFFERED, Win32M.FILE_WRITE_ACCESS);
 
         #region SCX Enums
 
@@ -116,7 +116,7 @@ namespace FirmwareUpdater.Hardware
                     {
                         try
                         {
-                            _handle = (int)Win32M.CreateFile(_driverName + ":", //fileName
+                            _handle = Win32M.CreateFile(_driverName + ":", //fileName
                                              Win32M.GENERIC_READ | Win32M.GENERIC_WRITE, //desiredAccess
                                              Win32M.FILE_SHARE_READ | Win32M.FILE_SHARE_WRITE, // shareMode
                                              (void*)0, //securityAttributes -> LPSECURITY_ATTRIBUTES;
