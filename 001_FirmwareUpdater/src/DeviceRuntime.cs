@@ -461,7 +461,7 @@ namespace FirmwareUpdater
                 {
                     //we're done, no more data to send, 
                     //we send the fill character for the remaining requested bytes
-                    for (ushort count = (ushort)Manager.Instance.ProgControl.CurReadSize; count < Manager.Instance.ProgControl.CurProgDataSize; count++)
+                    for (ushort count = Manager.Instance.ProgControl.CurReadSize; count < Manager.Instance.ProgControl.CurProgDataSize; count++)
                     {
                         dataBuf[count] = 90;  /* 0x5A fill character */
                     }

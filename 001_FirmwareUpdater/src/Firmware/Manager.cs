@@ -844,15 +844,15 @@ namespace FirmwareUpdater.Firmware
                     {
                         if (Manager.Instance.SelectedDeviceType == DeviceType.AirTalk)
                         {
-                            fourBytes = FirmwareUpdater.Utilities.Extension.ToBigEndianBytes((uint)RVT2BootStartAddr, 4);
+                            fourBytes = Extension.ToBigEndianBytes(RVT2BootStartAddr, 4);
                         }
                         else if (Manager.Instance.SelectedModelType == ModelType.G6)
                         {
-                            fourBytes = FirmwareUpdater.Utilities.Extension.ToBigEndianBytes((uint)G6BootStartAddr, 4);
+                            fourBytes = Extension.ToBigEndianBytes(G6BootStartAddr, 4);
                         }
                         else
                         {
-                            fourBytes = FirmwareUpdater.Utilities.Extension.ToBigEndianBytes((uint)NormalBootStartAddr, 4);
+                            fourBytes = Extension.ToBigEndianBytes(NormalBootStartAddr, 4);
                         }
                     }
                 }

@@ -301,7 +301,7 @@ namespace FirmwareUpdater.Hardware
         //Had any errors occured?
         public bool RxErrors(byte Ch)
         {
-            return ((RegGet(LSR, Ch) & 0x0E) != (byte)0);
+            return ((RegGet(LSR, Ch) & 0x0E) != 0);
         }
 
         //Read from the receive FIFO

@@ -14,7 +14,7 @@ namespace UpdaterUI.Driver
     {
         // constants for the dwDeviceType field of the CTL_CODE macro (all that we need here)
 		public const int 
-            GENERIC_READ = unchecked(unchecked((int)(0x80000000))),
+            GENERIC_READ = unchecked((int)(0x80000000)),
             GENERIC_WRITE = unchecked((int)(0x40000000)),
 
             OPEN_EXISTING = 3,

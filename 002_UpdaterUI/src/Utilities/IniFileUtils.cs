@@ -13,7 +13,7 @@ namespace UpdaterUI.Utilities
             {
                 var sFilePath = Path.Combine(sCodeBase, "config.ini");
                 var config = new IniFile(sFilePath);
-                config.SetValue(section, tag, (string)value);
+                config.SetValue(section, tag, value);
                 config.Flush();
             }
         }
@@ -26,7 +26,7 @@ namespace UpdaterUI.Utilities
                 var sFilePath = Path.Combine(sCodeBase, "config.ini");
                 var config = new IniFile(sFilePath);
 
-                value = config.GetValue(section, tag, (string)"");
+                value = config.GetValue(section, tag, "");
             }
         }
     }

@@ -20,7 +20,7 @@ namespace FlashRun
         {
             try
             {
-                string applicationDir = (string) 
+                string applicationDir =
                     Path.GetDirectoryName(
                     System.Reflection.Assembly.GetExecutingAssembly().Location);
 

@@ -100,8 +100,7 @@ namespace FirmwareUpdater.Messages.Command
             var deviceIdLen = (uint)(payloadSegment.Array.Length - i);
             var deviceId = new byte[deviceIdLen];
 
-            var length = deviceIdLen;
-            for (var j = 0; j < length; j++)
+            for (var j = 0; j < deviceIdLen; j++)
             {
                 deviceId[j] = payloadSegment.Array[i++];
             }
