@@ -84,8 +84,8 @@ namespace FirmwareUpdater.Utilities
         private static bool ConvertImageFileFromIntelToBinaryImpl(string intelImageFilenameAndPath,
                                                                 string binaryImageFilenameAndPath, ProtocolType protocol)
         {
-            FileStream fileGhandle = null;
-            FileStream fileHhandle = null;
+            FileStream hexFileHandle = null;
+            FileStream binaryFileHandle = null;
             byte fill = 0;
             int arraySize = 0;
             ushort index = 0;
@@ -109,8 +109,8 @@ namespace FirmwareUpdater.Utilities
                 arraySize = 0;
                 index = 0;
 
-                fileGhandle = File.OpenRead(intelImageFilenameAndPath);
-                fileHhandle = File.Open(binaryImageFilenameAndPath, FileMode.Create, FileAccess.Write);
+                hexFileHandle = File.OpenRead(intelImageFilenameAndPath);
+                binaryFileHandle = File.Open(binaryImageFilenameAndPath, FileMode.Create, FileAccess.Write);
 
                 currentSegmentBaseAddress = 0x00000000;
                 extendedLinearAddress = 0x00000000;
@@ -127,7 +127,7 @@ namespace FirmwareUpdater.Utilities
                 {
                     byte[] recBuffer = new byte[IntelHexMaxLineLen];
 
-                    FileUtils.FileRead(fileGhandle, ref recBuffer, 0, IntelHexHeaderLen);
+                    FileUtils.FileRead(hexFileHandle, ref recBuffer, 0, IntelHexHeaderLen);
 
                     if (recBuffer[0] != IntelHexStartOfRecord)
                     {
@@ -160,7 +160,7 @@ namespace FirmwareUpdater.Utilities
                     {
                         for (ushort i = 0; i < byteCount; i++)
                         {
-                            if (FileUtils.FileRead(fileGhandle, ref recBuffer, 0, 2) != 2)
+                            if (FileUtils.FileRead(hexFileHandle, ref recBuffer, 0, 2) != 2)
                             {
                                 return false;
                             }
@@ -171,7 +171,7 @@ namespace FirmwareUpdater.Utilities
 
                     checkSum = (byte)(~checkSum + 1);
 
-                    if (FileUtils.FileRead(fileGhandle, ref recBuffer, 0, 2) != 2)
+                    if (FileUtils.FileRead(hexFileHandle, ref recBuffer, 0, 2) != 2)
                     {
                         return false;
                     }
@@ -183,7 +183,7 @@ namespace FirmwareUpdater.Utilities
                         return false;
                     }
 
-                    if (FileUtils.FileRead(fileGhandle, ref recBuffer, 0, 2) != 2)
+                    if (FileUtils.FileRead(hexFileHandle, ref recBuffer, 0, 2) != 2)
                     {
                         return false;
                     }
@@ -194,7 +194,7 @@ namespace FirmwareUpdater.Utilities
                     }
 
                     //Move back by the number of characters read to get back to read the record header.
-                    if (fileGhandle.Seek(-2 * (byteCount + 2), SeekOrigin.Current) == -1)
+                    if (hexFileHandle.Seek(-2 * (byteCount + 2), SeekOrigin.Current) == -1)
                     {
                         return false;
                     }
@@ -221,19 +221,19 @@ namespace FirmwareUpdater.Utilities
                                 {
                                     //Fill Segment Number						
                                     index = 1;
-                                    SetSegmentNumber(fileHhandle, index);
+                                    SetSegmentNumber(binaryFileHandle, index);
 
                                     //Fill Starting Address
-                                    SetProgramAddress(fileHhandle, sWAddress, adddrByteSize);
+                                    SetProgramAddress(binaryFileHandle, sWAddress, adddrByteSize);
 
                                     //Fill Data Length
-                                    ClearLengthField(fileHhandle);
+                                    ClearLengthField(binaryFileHandle);
                                     lengthCount = 0;
                                 }
 
                                 else
                                 {
-                                    SetProgramAddress(fileHhandle, sWAddress, adddrByteSize);
+                                    SetProgramAddress(binaryFileHandle, sWAddress, adddrByteSize);
                                 }
                             }
 
@@ -247,7 +247,7 @@ namespace FirmwareUpdater.Utilities
                                         arraySize++;
 
                                         //Fill H file with fill
-                                        FileUtils.FileWrite(fileHhandle, fill);
+                                        FileUtils.FileWrite(binaryFileHandle, fill);
                                     }
                                 }
                             }
@@ -260,13 +260,13 @@ namespace FirmwareUpdater.Utilities
                                         index++;
 
                                         //Fill Length Field
-                                        SetLengthField(fileHhandle, (uint)lengthCount);
+                                        SetLengthField(binaryFileHandle, (uint)lengthCount);
 
                                         //Fill Start Pgm Address Field
-                                        SetProgramAddress(fileHhandle, currentAddress, adddrByteSize);
+                                        SetProgramAddress(binaryFileHandle, currentAddress, adddrByteSize);
 
                                         // Clear Length Field
-                                        ClearLengthField(fileHhandle);
+                                        ClearLengthField(binaryFileHandle);
                                         lengthCount = 0;
                                         currentEndAddress = currentAddress;
                                     }
@@ -280,17 +280,17 @@ namespace FirmwareUpdater.Utilities
                                 {
                                     currentEndAddress++;
 
-                                    FileUtils.FileRead(fileGhandle, ref recBuffer, 0, 2);
+                                    FileUtils.FileRead(hexFileHandle, ref recBuffer, 0, 2);
                                     fill = Ascii2Hex(recBuffer[0], recBuffer[1]);
                                     arraySize++;
 
                                     lengthCount += Marshal.SizeOf(fill);
-                                    FileUtils.FileWrite(fileHhandle, fill);
+                                    FileUtils.FileWrite(binaryFileHandle, fill);
                                 }
                             }
 
                             //This reads the final check sum value. Do not process this any further.
-                            FileUtils.FileRead(fileGhandle, ref recBuffer, 0, IntelHexHeaderLen - 5);
+                            FileUtils.FileRead(hexFileHandle, ref recBuffer, 0, IntelHexHeaderLen - 5);
 
                             #endregion
 
@@ -308,24 +308,24 @@ namespace FirmwareUpdater.Utilities
                                 uint currFill = (uint)(arraySize % 4);
                                 if (currFill != 0)
                                 {
-                                    FileUtils.FileWrite(fileHhandle, ProgFillChar, (4 - (int)(currFill)));
+                                    FileUtils.FileWrite(binaryFileHandle, ProgFillChar, (4 - (int)(currFill)));
                                 }
                             }
                             else
                             {
-                                SetLengthField(fileHhandle, (uint)lengthCount);
+                                SetLengthField(binaryFileHandle, (uint)lengthCount);
 
-                                fileHhandle.Seek(0, SeekOrigin.Begin);
+                                binaryFileHandle.Seek(0, SeekOrigin.Begin);
                                 
                                 //Overwrite the segment number at the start of the file with the final
                                 //count of segments written.
-                                SetSegmentNumber(fileHhandle, index);
-                                fileHhandle.Seek(0, SeekOrigin.End);
+                                SetSegmentNumber(binaryFileHandle, index);
+                                binaryFileHandle.Seek(0, SeekOrigin.End);
                             }
 
                             done = true;
-                            FileUtils.FileClose(fileGhandle);
-                            FileUtils.FileClose(fileHhandle);
+                            FileUtils.FileClose(hexFileHandle);
+                            FileUtils.FileClose(binaryFileHandle);
 
                             #endregion
 
@@ -335,7 +335,7 @@ namespace FirmwareUpdater.Utilities
 
                             #region ExtSegAddrRecord
 
-                            FileUtils.FileRead(fileGhandle, ref recBuffer, 0, (2 * byteCount) + 2 + 2);
+                            FileUtils.FileRead(hexFileHandle, ref recBuffer, 0, (2 * byteCount) + 2 + 2);
                             //Check whether the length of record is 2 bytes at-least
                             if (byteCount < 2)
                             {
@@ -357,7 +357,7 @@ namespace FirmwareUpdater.Utilities
 
                             #region StartSegAddrRecord
 
-                            FileUtils.FileRead(fileGhandle, ref recBuffer, 0, (2 * byteCount) + 2 + 2);
+                            FileUtils.FileRead(hexFileHandle, ref recBuffer, 0, (2 * byteCount) + 2 + 2);
                             //Check whether the length of record is 2 bytes at-least
                             if (byteCount < 2)
                             {
@@ -371,7 +371,7 @@ namespace FirmwareUpdater.Utilities
 
                             #region ExtLinearAddrRecord
 
-                            FileUtils.FileRead(fileGhandle, ref recBuffer, 0, (2 * byteCount) + 2 + 2);
+                            FileUtils.FileRead(hexFileHandle, ref recBuffer, 0, (2 * byteCount) + 2 + 2);
                             //Check whether the length of record is 2 bytes at-least
                             if (byteCount < 2)
                             {
@@ -393,7 +393,7 @@ namespace FirmwareUpdater.Utilities
 
                             #region StartLinearAddrRecord
 
-                            FileUtils.FileRead(fileGhandle, ref recBuffer, 0, (2 * byteCount) + 2 + 2);
+                            FileUtils.FileRead(hexFileHandle, ref recBuffer, 0, (2 * byteCount) + 2 + 2);
                             //Check whether the length of record is 2 bytes at-least
                             if (byteCount < 2)
                             {
@@ -418,8 +418,8 @@ namespace FirmwareUpdater.Utilities
             }
             finally
             {
-                FileUtils.FileClose(fileHhandle);
-                FileUtils.FileClose(fileGhandle);
+                FileUtils.FileClose(binaryFileHandle);
+                FileUtils.FileClose(hexFileHandle);
             }
 
         }//End of function ConvertImageFileFromIntelToBinaryImpl

@@ -24,13 +24,13 @@ namespace FlashRun
                     Path.GetDirectoryName(
                     System.Reflection.Assembly.GetExecutingAssembly().Location);
 
-                string destinationDir = applicationDir + @"\DeviceFirmwareUpdater";
-                if (!Directory.Exists(destinationDir))
+                string sourceUpdaterDir = applicationDir + @"\DeviceFirmwareUpdater";
+                if (!Directory.Exists(sourceUpdaterDir))
                 {
-                    throw new Exception(String.Format("Application path '{0}' does not exist!", destinationDir));
+                    throw new Exception(String.Format("Application path '{0}' does not exist!", sourceUpdaterDir));
                 }
 
-                string imageFirmwareDir = destinationDir + @"\FW";
+                string imageFirmwareDir = sourceUpdaterDir + @"\FW";
                 if (!Directory.Exists(imageFirmwareDir))
                 {
                     throw new Exception(String.Format("Firmware path '{0}' does not exist!", imageFirmwareDir));
@@ -40,7 +40,7 @@ namespace FlashRun
                 DirectoryUtilities.CopyDirectory(imageFirmwareDir, DestinationFirmwareDir);
 
                 DirectoryUtilities.DeleteDirectory(DestinationUpdaterDir);
-                DirectoryUtilities.CopyDirectory(destinationDir, DestinationUpdaterDir);
+                DirectoryUtilities.CopyDirectory(sourceUpdaterDir, DestinationUpdaterDir);
 
                 // since we just copied the firmware to the \NandFlash\FW
                 // there is no need to keep another copy on the \Program Files\DeviceFirmwareUpdater directory
@@ -60,8 +60,8 @@ namespace FlashRun
                 DirectoryUtilities.DeleteDirectory(DestinationUpdaterDir);
                 try
                 {
-                    ProcessStartInfo startInfo2 = new ProcessStartInfo(AutoRunFilenameAndPath.Replace('\\', Path.DirectorySeparatorChar), @"/noflashrun");
-                    Process.Start(startInfo2);
+                    ProcessStartInfo autoRunStartInfo = new ProcessStartInfo(AutoRunFilenameAndPath.Replace('\\', Path.DirectorySeparatorChar), @"/noflashrun");
+                    Process.Start(autoRunStartInfo);
                 }
                 catch (Exception)
                 {

@@ -42,11 +42,11 @@ namespace FirmwareUpdater.Device.Physical {
 		private void ReadPacket(CommandKind receivedCommand, out byte[] packet) {
 			var commandKindByte = (byte) receivedCommand;
 			var lengthBytes = ReadData(2);
-			var length1 = lengthBytes[0];
-			var length0 = lengthBytes[1];
+			var lengthLow = lengthBytes[0];
+			var lengthHigh = lengthBytes[1];
 			
 			byte[] data;
-			var dataLength = MiscUtils.GetWord(length1, length0);
+			var dataLength = MiscUtils.GetWord(lengthLow, lengthHigh);
 			if (dataLength > 0) {
 				data = new byte[dataLength];
 				ReadData(data);
@@ -59,8 +59,8 @@ namespace FirmwareUpdater.Device.Physical {
 			packet = new byte[3 + dataLength + 2];
 			var checksumPos = 3;
 			packet[0] = commandKindByte;
-			packet[1] = length1;
-			packet[2] = length0;
+			packet[1] = lengthLow;
+			packet[2] = lengthHigh;
 			if (data != null) {
 				Array.Copy(data, 0, packet, checksumPos, data.Length);
 				checksumPos += data.Length;

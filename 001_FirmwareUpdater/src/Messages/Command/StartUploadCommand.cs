@@ -65,8 +65,7 @@ namespace FirmwareUpdater.Messages.Command
             payloadSegment.Array[j++] = (byte)(Record.MaxFrameLength & 0xFF);
             payloadSegment.Array[j++] = Record.IsBootCodeUpgradable;
 
-            var lengthi = Record.DeviceId.Length;
-            for (var i = 0; i < lengthi; i++)
+            for (var i = 0; i < Record.DeviceId.Length; i++)
             {
                 payloadSegment.Array[j++] = Record.DeviceId[i];
             }
@@ -95,7 +94,7 @@ namespace FirmwareUpdater.Messages.Command
             var bcMajorVer = payloadSegment.Array[i++];
             var bcMinorVer = payloadSegment.Array[i++];
             var maxFrameLen = (uint)((payloadSegment.Array[i++] << 8) + payloadSegment.Array[i++]);
-            var istm = payloadSegment.Array[i++];
+            var isBootCodeUpgradable = payloadSegment.Array[i++];
 
             var deviceIdLen = (uint)(payloadSegment.Array.Length - i);
             var deviceId = new byte[deviceIdLen];
@@ -120,7 +119,7 @@ namespace FirmwareUpdater.Messages.Command
                 throw new FirmwareCommandException(message);
             }
 
-            var record = new StartUploadRecord(bcMajorVer, bcMinorVer, maxFrameLen, istm, deviceId);
+            var record = new StartUploadRecord(bcMajorVer, bcMinorVer, maxFrameLen, isBootCodeUpgradable, deviceId);
             return new StartUploadCommand(record);
         }
 
