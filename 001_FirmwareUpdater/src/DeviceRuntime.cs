@@ -463,7 +463,7 @@ namespace FirmwareUpdater
                     //we send the fill character for the remaining requested bytes
                     for (ushort count = Manager.Instance.ProgControl.CurReadSize; count < Manager.Instance.ProgControl.CurProgDataSize; count++)
                     {
-                        dataBuf[count] = 90;  /* 0x5A fill character */
+                        dataBuf[count] = 0x5A;  /* fill character */
                     }
 
                     reply = new LastProgramDataReply(dataBuf, Manager.Instance.ProgControl.CurProgDataSize);

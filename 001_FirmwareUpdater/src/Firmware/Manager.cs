@@ -41,17 +41,17 @@ namespace FirmwareUpdater.Firmware
         /// <summary>
         /// The normal boot start address.
         /// </summary>        
-        private const int NormalBootStartAddr = 16777216;
+        private const int NormalBootStartAddr = 0x1000000;
 
         /// <summary>
         /// The GOES6 boot start address.
         /// </summary>        
-        private const int G6BootStartAddr = 134217728;
+        private const int G6BootStartAddr = 0x8000000;
 
         /// <summary>
         /// The RVT2 boot start address.
         /// </summary>        
-        private const int RVT2BootStartAddr = 4194304;
+        private const int RVT2BootStartAddr = 0x400000;
 
         /// <summary>
         /// The normal application start address.
