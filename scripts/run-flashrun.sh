@@ -12,9 +12,9 @@ root=$PWD
 export MONO_IOMAP=all LD_LIBRARY_PATH=$root/stubs/coredll LD_PRELOAD=$root/stubs/ttylines/libttylines.so
 mkdir -p /Windows /NandFlash "/Hard Disk/F6 Data Logger/FW"
 media=$(mktemp -d /tmp/fwmedia.XXXXXX)
-cp 003_UpdaterUI/bin/Debug/net48/FlashRun.exe "$media/"
-cp -r 002_UpdaterUI/bin/Debug/net48 "$media/DeviceFirmwareUpdater"
-cp 002_UpdaterUI/config.ini "$media/DeviceFirmwareUpdater/"
+cp FlashRun/bin/Debug/net48/FlashRun.exe "$media/"
+cp -r UpdaterUI/bin/Debug/net48 "$media/DeviceFirmwareUpdater"
+cp UpdaterUI/config.ini "$media/DeviceFirmwareUpdater/"
 mkdir -p "$media/DeviceFirmwareUpdater/FW"
 cp stubs/firmware/* "$media/DeviceFirmwareUpdater/FW/"
 cp stubs/AutoRun/bin/Debug/net48/AutoRun.exe /NandFlash/AutoRun.exe

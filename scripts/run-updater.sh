@@ -8,7 +8,7 @@
 set -euo pipefail
 cd "$(dirname "$0")/.."
 root=$PWD
-bin=$root/002_UpdaterUI/bin/Debug/net48
+bin=$root/UpdaterUI/bin/Debug/net48
 export MONO_IOMAP=all LD_LIBRARY_PATH=$root/stubs/coredll LD_PRELOAD=$root/stubs/ttylines/libttylines.so
 mkdir -p /Windows /NandFlash/FW "/Hard Disk/F6 Data Logger/FW"
 cp stubs/firmware/* /NandFlash/FW/
