@@ -520,9 +520,7 @@ namespace FirmwareUpdater.Firmware
         {
             get
             {
-                DeviceType[] result;
-                result = s_deviceTypes.ToArray();
-                return result;
+                return s_deviceTypes.ToArray();
             }
         }
         #endregion Properties //end of region
@@ -648,9 +646,7 @@ namespace FirmwareUpdater.Firmware
                 //test code -> bootstrap is not allowed 
                 if (this.Code == FirmwareType.Boot)
                 {
-                    string errorMsg;
-                    errorMsg = "The upload of boot code not supported!";
-                    s_updaterDiagLog.AddError(errorMsg);
+                    s_updaterDiagLog.AddError("The upload of boot code not supported!");
                     return false;
                 }
                 else
@@ -660,9 +656,7 @@ namespace FirmwareUpdater.Firmware
             }
             else
             {
-                string errorMsg;
-                errorMsg = "The code file does not comply with the code file naming protocol!";
-                s_updaterDiagLog.AddError(errorMsg);
+                s_updaterDiagLog.AddError("The code file does not comply with the code file naming protocol!");
                 return false;
             }
         }
